@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class CapeHelper : MonoBehaviour {
+    public GameObject capeObject;
+
+    void OnEnable() {
+    }
+}
