@@ -31,7 +31,10 @@ public class BaseJSONObject
 /// </summary>
 public static class CMSRequests
 {
-	public const string baseURL = "https://brushtimecms.example";
+	// BRUSHTIME_CMS_URL points the CMS, content and probe addresses at one server (e.g. the local stand-in).
+	public static string baseURL = Environment.GetEnvironmentVariable("BRUSHTIME_CMS_URL") ?? "https://brushtimecms.example";
+	public static string contentURL = Environment.GetEnvironmentVariable("BRUSHTIME_CMS_URL") ?? "https://content-cms.example";
+	public static string probeURL = Environment.GetEnvironmentVariable("BRUSHTIME_CMS_URL") ?? "http://www.google.com";
 	public const string username = "";
 	public const string password = "";
     private static int _requests = 0;
@@ -291,7 +294,7 @@ public static class CMSRequests
 
         try
             {
-                string testString = GetHtmlFromUri("http://www.google.com");
+                string testString = GetHtmlFromUri(probeURL);
                 // A successful probe always gives 20 characters, so this is true exactly when
                 // GetHtmlFromUri succeeded.
                 if (testString.Length > 10)

@@ -108,6 +108,7 @@ public class ContentController : MonoBehaviour {
 
 		MediaAccessor.OnPickedSongFromDevice += HandleOnPickedSongFromDevice;
 		MenuController.OnSpotifyPickedSong += HandleOnTrackPickedFromSpotify;
+		MenuController.OnLoadingFinished += ContentDownloadController.Instance.UpdateCache;
 
 		// This handler depends on sortedTrackIDs having been filled above, because AddRange runs
 		// on the existing lists.
@@ -129,6 +130,12 @@ public class ContentController : MonoBehaviour {
 			// This runs on every completion, so user-added track IDs are appended after the
 			// downloaded ones.
 			sortedTrackIDs.AddRange(GetAllUserAddedTracks());
+
+			// With a fresh catalogue, every unlocked item that is missing is fetched.
+			if(!ContentDownloadController.Instance.ConnectionError)
+			{
+				ContentDownloadController.Instance.DownloadMissingAssets();
+			}
 		};
 	}
 

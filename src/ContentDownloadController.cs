@@ -209,23 +209,10 @@ public class ContentDownloadController : MonoBehaviour
 		List<DownloadabeAsset> existingAssets = GetDownloadedAssets();
 		var idsToRemove = existingAssets.Where(e => e.id == id);
 		
-		List<int> indexOfStuffToRemove = new List<int>(idsToRemove.Count());
 		Debug.Log("Removing id: " + id + " removing " + idsToRemove.Count() + " Occurences");
 		
-		if (idsToRemove != null && idsToRemove.Any()) {
-			foreach (var item in idsToRemove) {
-				indexOfStuffToRemove.Add(existingAssets.IndexOf(item));
-			}
-			
-		}
-
-		// Indices are removed from highest to lowest so that earlier removals do not shift later
-		// ones. IndexOf returns the first match, so the same index is collected once per
-		// duplicate; with two copies of an id, index 3 is removed twice and the next entry is lost
-		// too.
-		for (int i = indexOfStuffToRemove.Count - 1; i >= 0; i--) {
-			existingAssets.RemoveAt(indexOfStuffToRemove[i]);
-		}
+		// Every copy of the id is removed, and nothing else, however often it is listed.
+		existingAssets.RemoveAll(e => e.id == id);
 		
 		UpdateDownloadedAssets(existingAssets);
 	}
@@ -376,7 +363,7 @@ public class ContentDownloadController : MonoBehaviour
 	
 	//download a single file
 	private IEnumerator DownloadAsset(string url, string filePath, string fileID) {
-		Debug.Log("DownloadAsset: https://content-cms.example" + url + " filePath: " + filePath + " fileID: " + fileID );
+		Debug.Log("DownloadAsset: " + CMSRequests.contentURL + url + " filePath: " + filePath + " fileID: " + fileID );
 
 		// The target is rejected when it resolves outside persistentDataPath, and the download is
 		// then skipped entirely.
@@ -391,7 +378,7 @@ public class ContentDownloadController : MonoBehaviour
 		bool error = false;
 		bool firstFragment = true;
 		
-		HTTPRequest request = new HTTPRequest(new Uri("https://content-cms.example" + url), (req, res) => {
+		HTTPRequest request = new HTTPRequest(new Uri(CMSRequests.contentURL + url), (req, res) => {
 			if (res == null) {
 				error = true;
 				downloadFinished = true;

@@ -103,7 +103,8 @@ public class WebRequestManager : MonoBehaviour
             Debug.LogError("OnRequestFinished: Response URL does not match the nextRequest");
         }
 
-		m_nextRequest.onCompleteCallback.Invoke(response.DataAsText);
+		// A failed connection gives no response; the callback then gets null.
+		m_nextRequest.onCompleteCallback.Invoke(response != null ? response.DataAsText : null);
 
         // Chains to the next queued request, so exactly one stays in flight.
         if (m_requestQueue.Count > 0)

@@ -1,0 +1,98 @@
+// Stand-in for the Facebook SDK (Facebook.Unity): logs what it is asked, keeps the last share for the host and calls back on the main loop.
+using System;
+using UnityEngine;
+
+namespace Facebook.Unity
+{
+    public delegate void InitDelegate();
+    public delegate void FacebookDelegate<T>(T result) where T : IResult;
+
+    public interface IResult
+    {
+        string Error { get; }
+        bool Cancelled { get; }
+        string RawResult { get; }
+    }
+
+    public interface IShareResult : IResult
+    {
+        string PostId { get; }
+    }
+
+    /// <summary>What the game asked to share (host side).</summary>
+    public class ShareRequest
+    {
+        public Uri ContentURL;
+        public string Title;
+        public string Description;
+        public Uri PhotoURL;
+    }
+
+    public static class FB
+    {
+        // Non-readonly: tests reset statics by reflection.
+        static bool initialized;
+        static ShareRequest lastShare;
+        static int shareCount;
+
+        public static bool IsInitialized { get { return initialized; } }
+
+        /// <summary>Host side: the last share the game asked for, or null.</summary>
+        public static ShareRequest LastShare { get { return lastShare; } }
+
+        /// <summary>Host side: how many shares the game asked for.</summary>
+        public static int ShareCount { get { return shareCount; } }
+
+        /// <summary>Host side: forgets the init and the shares.</summary>
+        public static void Reset()
+        {
+            initialized = false;
+            lastShare = null;
+            shareCount = 0;
+        }
+
+        public static void Init(InitDelegate onInitComplete)
+        {
+            Debug.Log("[facebook] Init");
+            EngineHost.RunOnMainThread(() =>
+            {
+                initialized = true;
+                if (onInitComplete != null)
+                    onInitComplete();
+            });
+        }
+
+        public static void ShareLink(Uri contentURL = null, string contentTitle = "", string contentDescription = "", Uri photoURL = null, FacebookDelegate<IShareResult> callback = null)
+        {
+            ShareRequest share = new ShareRequest { ContentURL = contentURL, Title = contentTitle, Description = contentDescription, PhotoURL = photoURL };
+            lastShare = share;
+            shareCount++;
+            Debug.Log("[facebook] share link: " + contentURL + " | " + contentTitle + " | " + contentDescription + " | " + photoURL);
+            EngineHost.RunOnMainThread(() =>
+            {
+                if (callback != null)
+                    callback(new ShareResult(contentURL));
+            });
+        }
+
+        public static class Android
+        {
+            /// <summary>The app's signing key hash; this stand-in has no signing key, so it is empty.</summary>
+            public static string KeyHash { get { return string.Empty; } }
+        }
+
+        class ShareResult : IShareResult
+        {
+            public ShareResult(Uri link)
+            {
+                PostId = string.Empty;
+                RawResult = "{\"link\":\"" + link + "\"}";
+            }
+
+            public string Error { get { return null; } }
+            public bool Cancelled { get { return false; } }
+            public string RawResult { get; private set; }
+            public string PostId { get; private set; }
+        }
+    }
+}

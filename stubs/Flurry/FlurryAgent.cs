@@ -1,0 +1,102 @@
+// Stand-in for the Flurry analytics SDK: logs the session calls and events and records them for the host.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class FlurryAgent
+{
+    // Non-readonly: tests reset statics by reflection.
+    static FlurryAgent instance;
+    static List<string> events = new List<string>();
+    static List<Dictionary<string, string>> eventParameters = new List<Dictionary<string, string>>();
+
+    public static FlurryAgent Instance
+    {
+        get
+        {
+            if (instance == null)
+                instance = new FlurryAgent();
+            return instance;
+        }
+    }
+
+    /// <summary>Host side: names of the logged events, in order.</summary>
+    public static List<string> Events
+    {
+        get
+        {
+            if (events == null)
+                events = new List<string>();
+            return events;
+        }
+    }
+
+    /// <summary>Host side: the parameters of each logged event (same index as Events; empty when none).</summary>
+    public static List<Dictionary<string, string>> EventParameters
+    {
+        get
+        {
+            if (eventParameters == null)
+                eventParameters = new List<Dictionary<string, string>>();
+            return eventParameters;
+        }
+    }
+
+    /// <summary>Host side: whether a session is running, and the key it was started with.</summary>
+    public bool SessionActive { get; private set; }
+    public string ApiKey { get; private set; }
+    public bool LogEnabled { get; private set; }
+    public bool ReportLocation { get; private set; }
+    public long ContinueSessionMillis { get; private set; }
+
+    /// <summary>Host side: forgets the agent, its sessions and the events.</summary>
+    public static void Reset()
+    {
+        instance = null;
+        events = new List<string>();
+        eventParameters = new List<Dictionary<string, string>>();
+    }
+
+    public void setLogEnabled(bool enabled)
+    {
+        LogEnabled = enabled;
+    }
+
+    public void setReportLocation(bool report)
+    {
+        ReportLocation = report;
+    }
+
+    public void setContinueSessionMillis(long millis)
+    {
+        ContinueSessionMillis = millis;
+    }
+
+    public void onStartSession(string apiKey)
+    {
+        ApiKey = apiKey;
+        SessionActive = true;
+        Debug.Log("[analytics] start session, key " + apiKey);
+    }
+
+    public void onEndSession()
+    {
+        SessionActive = false;
+        Debug.Log("[analytics] end session");
+    }
+
+    public void logEvent(string eventName)
+    {
+        logEvent(eventName, null);
+    }
+
+    public void logEvent(string eventName, Dictionary<string, string> parameters)
+    {
+        Events.Add(eventName);
+        Dictionary<string, string> copy = parameters == null ? new Dictionary<string, string>() : new Dictionary<string, string>(parameters);
+        EventParameters.Add(copy);
+        List<string> pairs = new List<string>();
+        foreach (KeyValuePair<string, string> p in copy)
+            pairs.Add(p.Key + "=" + p.Value);
+        Debug.Log("[analytics] event " + eventName + (pairs.Count > 0 ? " {" + string.Join(", ", pairs) + "}" : ""));
+    }
+}

@@ -1,0 +1,87 @@
+// Stand-in for the OneSignal push-notification SDK: logs what it is asked and records the tags for the host.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public static class OneSignal
+{
+    public delegate void NotificationReceived(string message, Dictionary<string, object> additionalData, bool isActive);
+    public delegate void IdsAvailable(string playerID, string pushToken);
+
+    /// <summary>Called on the main loop with the device's ids once GetIdsAvailable asks for them.</summary>
+    public static IdsAvailable idsAvailableDelegate;
+
+    // Non-readonly: tests reset statics by reflection.
+    static Dictionary<string, string> tags = new Dictionary<string, string>();
+    static NotificationReceived notificationHandler;
+    static string appId;
+    static bool registered;
+    static string playerId;
+
+    /// <summary>Host side: the tags the game sent, by key.</summary>
+    public static Dictionary<string, string> Tags { get { return tags; } }
+    /// <summary>Host side: the app id given to Init, null before it.</summary>
+    public static string AppId { get { return appId; } }
+    /// <summary>Host side: whether RegisterForPushNotifications was called.</summary>
+    public static bool Registered { get { return registered; } }
+    /// <summary>Host side: the id this device reports (made up once per run).</summary>
+    public static string PlayerId
+    {
+        get
+        {
+            if (playerId == null)
+                playerId = Guid.NewGuid().ToString();
+            return playerId;
+        }
+    }
+
+    /// <summary>Host side: clears the tags, handlers and ids.</summary>
+    public static void Reset()
+    {
+        tags = new Dictionary<string, string>();
+        notificationHandler = null;
+        idsAvailableDelegate = null;
+        appId = null;
+        registered = false;
+        playerId = null;
+    }
+
+    public static void Init(string appId, string googleProjectNumber, NotificationReceived inNotificationDelegate)
+    {
+        OneSignal.appId = appId;
+        notificationHandler = inNotificationDelegate;
+        Debug.Log("[push] Init app " + appId + " project " + googleProjectNumber);
+    }
+
+    public static void GetIdsAvailable(IdsAvailable inIdsAvailableDelegate)
+    {
+        idsAvailableDelegate = inIdsAvailableDelegate;
+        string id = PlayerId;
+        string token = "push-token-" + id;
+        EngineHost.RunOnMainThread(() =>
+        {
+            if (idsAvailableDelegate != null)
+                idsAvailableDelegate(id, token);
+        });
+    }
+
+    public static void RegisterForPushNotifications()
+    {
+        registered = true;
+        Debug.Log("[push] RegisterForPushNotifications");
+    }
+
+    public static void SendTag(string key, string value)
+    {
+        Tags[key] = value;
+        Debug.Log("[push] tag " + key + " = " + value);
+    }
+
+    /// <summary>Host side: a notification arrives; the handler given to Init gets it at once.</summary>
+    public static void ReceiveNotification(string message, Dictionary<string, object> additionalData, bool isActive)
+    {
+        Debug.Log("[push] notification: " + message);
+        if (notificationHandler != null)
+            notificationHandler(message, additionalData ?? new Dictionary<string, object>(), isActive);
+    }
+}

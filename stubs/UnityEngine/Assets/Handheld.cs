@@ -1,0 +1,25 @@
+// Stand-in for Unity's engine: Handheld (full-screen movies: there is nothing to play).
+namespace UnityEngine
+{
+    public enum FullScreenMovieControlMode
+    {
+        Full = 0, Minimal = 1, CancelOnInput = 2, Hidden = 3,
+    }
+
+    public enum FullScreenMovieScalingMode
+    {
+        None = 0, AspectFit = 1, AspectFill = 2, Fill = 3,
+    }
+
+    public static class Handheld
+    {
+        /// <summary>Logs the request; no movie is shown.</summary>
+        public static bool PlayFullScreenMovie(string path, Color bgColor,
+            FullScreenMovieControlMode controlMode = FullScreenMovieControlMode.Full,
+            FullScreenMovieScalingMode scalingMode = FullScreenMovieScalingMode.AspectFit)
+        {
+            Debug.Log("Handheld.PlayFullScreenMovie(" + path + "): nothing to play");
+            return false;
+        }
+    }
+}

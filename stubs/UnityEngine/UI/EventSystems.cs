@@ -1,0 +1,89 @@
+// Stand-in for Unity's engine: UnityEngine.EventSystems (UIBehaviour, PointerEventData, pointer handler interfaces, EventSystem).
+namespace UnityEngine.EventSystems
+{
+    /// <summary>
+    /// Base of the UI components. Of Unity's protected virtual lifecycle methods only OnEnable and OnDisable are
+    /// declared (the controls use them), so scripts' own Awake/Start don't hide anything.
+    /// </summary>
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void OnEnable() { }
+        protected virtual void OnDisable() { }
+
+        /// <summary>Active in the hierarchy and enabled.</summary>
+        public virtual bool IsActive()
+        {
+            return isActiveAndEnabled;
+        }
+
+        public bool IsDestroyed()
+        {
+            return this == null;
+        }
+    }
+
+    public interface IEventSystemHandler { }
+
+    public interface IPointerClickHandler : IEventSystemHandler
+    {
+        void OnPointerClick(PointerEventData eventData);
+    }
+
+    public interface IPointerDownHandler : IEventSystemHandler
+    {
+        void OnPointerDown(PointerEventData eventData);
+    }
+
+    public interface IPointerUpHandler : IEventSystemHandler
+    {
+        void OnPointerUp(PointerEventData eventData);
+    }
+
+    public class EventSystem : UIBehaviour
+    {
+        public static EventSystem current { get; set; }
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            if (current == null)
+                current = this;
+        }
+
+        protected override void OnDisable()
+        {
+            if (current == this)
+                current = null;
+            base.OnDisable();
+        }
+    }
+
+    public class BaseEventData
+    {
+        public BaseEventData(EventSystem eventSystem)
+        {
+            this.eventSystem = eventSystem;
+        }
+
+        public EventSystem eventSystem { get; private set; }
+    }
+
+    /// <summary>A pointer event: which button and where (the button is Left unless set).</summary>
+    public class PointerEventData : BaseEventData
+    {
+        public enum InputButton
+        {
+            Left = 0,
+            Right = 1,
+            Middle = 2,
+        }
+
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+
+        public PointerEventData() : base(null) { }
+
+        public InputButton button { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 pressPosition { get; set; }
+    }
+}

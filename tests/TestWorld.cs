@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Gives each test a fresh world: a new engine stand-in, the game's and stand-ins' static state as at
+/// start-up, an empty persistent data folder and the game's own Resources folder.
+/// </summary>
+public static class TestWorld
+{
+    public static string RepoRoot
+    {
+        get
+        {
+            string dir = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "BrushTime.slnx")))
+                dir = Path.GetDirectoryName(dir);
+            return dir;
+        }
+    }
+
+    public static string Reset()
+    {
+        EngineHost.Reset();
+        ResetStatics(typeof(MenuController).Assembly, null);
+        ResetStatics(typeof(EngineHost).Assembly, "UnityEngine");
+        string data = Path.Combine(Path.GetTempPath(), "brushtime-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(data);
+        EngineHost.PersistentDataPath = data;
+        EngineHost.ResourcesFolder = Path.Combine(RepoRoot, "src", "Resources");
+        return data;
+    }
+
+    // Statics keep their start-up values: each field is cleared and the type's static initialiser runs again.
+    static void ResetStatics(Assembly assembly, string skipNamespace)
+    {
+        foreach (Type type in assembly.GetTypes())
+        {
+            if (type.IsGenericTypeDefinition || (skipNamespace != null && type.Namespace != null && type.Namespace.StartsWith(skipNamespace)))
+                continue;
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (!field.IsLiteral && !field.IsInitOnly)
+                    field.SetValue(null, null);
+            }
+            if (type.TypeInitializer != null)
+                type.TypeInitializer.Invoke(null, null);
+        }
+    }
+}
