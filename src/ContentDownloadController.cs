@@ -209,10 +209,22 @@ public class ContentDownloadController : MonoBehaviour
 		List<DownloadabeAsset> existingAssets = GetDownloadedAssets();
 		var idsToRemove = existingAssets.Where(e => e.id == id);
 		
+		List<int> indexOfStuffToRemove = new List<int>(idsToRemove.Count());
 		Debug.Log("Removing id: " + id + " removing " + idsToRemove.Count() + " Occurences");
 		
-		// Every copy of the id is removed, and nothing else, however often it is listed.
-		existingAssets.RemoveAll(e => e.id == id);
+		if (idsToRemove != null && idsToRemove.Any()) {
+			foreach (var item in idsToRemove) {
+				indexOfStuffToRemove.Add(existingAssets.IndexOf(item));
+			}
+			
+		}
+
+		// Indices are removed from highest to lowest so that earlier removals do not shift later
+		// ones. The entries are distinct objects, so IndexOf finds each copy's own index and every
+		// copy of the id is removed, however often it is listed.
+		for (int i = indexOfStuffToRemove.Count - 1; i >= 0; i--) {
+			existingAssets.RemoveAt(indexOfStuffToRemove[i]);
+		}
 		
 		UpdateDownloadedAssets(existingAssets);
 	}

@@ -15,7 +15,7 @@ public static class TextManager
 
 	private static string langCode;
 	private static Dictionary<int, string> builtInTexts;
-	private static Dictionary<int, string> cmsTexts = new Dictionary<int, string>();
+	private static Dictionary<int, string> cmsTexts;
 
 	/// <summary>
 	/// The device's two-letter language, asked once; "en" when the device can't tell.
@@ -91,6 +91,10 @@ public static class TextManager
 	{
 		if (texts != null)
 		{
+			if (cmsTexts == null)
+			{
+				cmsTexts = new Dictionary<int, string>();
+			}
 			foreach (KeyValuePair<int, string> text in texts)
 			{
 				cmsTexts[text.Key] = text.Value;
@@ -114,7 +118,7 @@ public static class TextManager
 	public static string GetTextForID(int id)
 	{
 		string text;
-		if (cmsTexts.TryGetValue(id, out text) && !string.IsNullOrEmpty(text))
+		if (cmsTexts != null && cmsTexts.TryGetValue(id, out text) && !string.IsNullOrEmpty(text))
 		{
 			return text;
 		}

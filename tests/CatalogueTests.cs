@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Reflection.Emit;
 using System.Threading;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -160,7 +161,7 @@ public class CatalogueTests : IClassFixture<CmsServer>, IDisposable
             Assert.True(File.Exists(Path.Combine(data, "1101", layer)), layer);
         Assert.False(File.Exists(Path.Combine(data, "1101.zip")));
         string files = Path.Combine(TestWorld.RepoRoot, "stubs", "cms", "content", "files");
-        Assert.Equal(File.ReadAllBytes(Path.Combine(files, "track-bubble-pop.wav")), File.ReadAllBytes(Path.Combine(data, "1201.wav")));
+        Assert.Equal(File.ReadAllBytes(Path.Combine(files, "track-minty-groove.wav")), File.ReadAllBytes(Path.Combine(data, "1201.wav")));
         Assert.Equal(File.ReadAllBytes(Path.Combine(files, "char-robot.bundle")), File.ReadAllBytes(Path.Combine(data, "2301.bundle")));
         Assert.False(Directory.Exists(Path.Combine(data, "1102")));
         Assert.Equal(0, Downloads.CountMissingAssets());
@@ -189,16 +190,15 @@ public class CatalogueTests : IClassFixture<CmsServer>, IDisposable
         closed.Start();
         CMSRequests.allURL = "http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port + "/api/index.php/page";
         closed.Stop();
-        bool complete = false;
-        Downloads.OnJSONCacheComplete += () => complete = true;
 
         Scenes.Start();
-        StepUntil(() => complete, "OnJSONCacheComplete");
-
-        Assert.True(Downloads.ConnectionError);
-        Assert.Equal(new[] { 10, 11 }, Downloads.GetIDsSortedByBrushCount(AssetCategory.Background));
         string alert = reachable ? "Can't connect to: " + TextManager.GetTextForID(TextID.drabefen_brand_name) : TextManager.GetTextForID(TextID.global_alert_no_internet);
         StepUntil(() => Stubs.AndroidDevice.Dialogs.Any(d => d.Contains(alert)), "the alert: " + alert);
+
+        // The alert comes in the same call that completes the cache.
+        Assert.True(Downloads.HasCache);
+        Assert.True(Downloads.ConnectionError);
+        Assert.Equal(new[] { 10, 11 }, Downloads.GetIDsSortedByBrushCount(AssetCategory.Background));
         Assert.False(File.Exists(DownloadedList) && File.ReadAllLines(DownloadedList).Length > 0);
     }
 

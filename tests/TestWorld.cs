@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Reflection.Emit;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -47,7 +48,14 @@ public static class TestWorld
                     field.SetValue(null, null);
             }
             if (type.TypeInitializer != null)
-                type.TypeInitializer.Invoke(null, null);
+            {
+                // The runtime runs a static initialiser once; a call from emitted code runs it again.
+                DynamicMethod rerun = new DynamicMethod("rerun", null, Type.EmptyTypes, type.Module, true);
+                ILGenerator il = rerun.GetILGenerator();
+                il.Emit(OpCodes.Call, type.TypeInitializer);
+                il.Emit(OpCodes.Ret);
+                ((Action)rerun.CreateDelegate(typeof(Action)))();
+            }
         }
     }
 }

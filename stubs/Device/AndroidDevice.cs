@@ -153,7 +153,7 @@ namespace Stubs
         /// <summary>Picks the device song with this number (as listed by the picker). False when there is none.</summary>
         public static bool PickSong(int index)
         {
-            List<DeviceSong> songs = Data.songs ?? new List<DeviceSong>();
+            List<DeviceSong> songs = Data.songs;
             if (index < 0 || index >= songs.Count)
             {
                 Debug.LogWarning("[device] no song " + index + " on the device (" + songs.Count + " songs)");
@@ -359,7 +359,7 @@ namespace Stubs
         static void ShowMediaPicker()
         {
             pickerOpen = true;
-            List<DeviceSong> songs = Data.songs ?? new List<DeviceSong>();
+            List<DeviceSong> songs = Data.songs;
             List<string> lines = new List<string>();
             for (int i = 0; i < songs.Count; i++)
                 lines.Add("  " + i + ": " + songs[i].artist + " - " + songs[i].songName + " (" + songs[i].path + ")");
@@ -370,7 +370,7 @@ namespace Stubs
         {
             loginPending = true;
             List<string> names = new List<string>();
-            foreach (DeviceAccount a in Data.accounts ?? new List<DeviceAccount>())
+            foreach (DeviceAccount a in Data.accounts)
                 names.Add(a.name);
             Show("[device] streaming service login screen; accounts: " + string.Join(", ", names));
         }
@@ -379,7 +379,7 @@ namespace Stubs
         {
             if (string.IsNullOrEmpty(name))
                 return null;
-            foreach (DeviceAccount a in Data.accounts ?? new List<DeviceAccount>())
+            foreach (DeviceAccount a in Data.accounts)
             {
                 if (string.Equals(a.name, name, StringComparison.OrdinalIgnoreCase))
                     return a;
@@ -395,7 +395,7 @@ namespace Stubs
         static void SendPlaylistsPage(bool first)
         {
             DeviceAccount account = CurrentAccount();
-            List<DevicePlaylist> all = account != null && account.playlists != null ? account.playlists : new List<DevicePlaylist>();
+            List<DevicePlaylist> all = account != null ? account.playlists : new List<DevicePlaylist>();
             int size = PageSize;
             if (!first && playlistsPage * size >= all.Count)
             {
@@ -428,12 +428,12 @@ namespace Stubs
         static List<DeviceTrack> PlaylistTracks()
         {
             DeviceAccount account = CurrentAccount();
-            if (account != null && account.playlists != null)
+            if (account != null)
             {
                 foreach (DevicePlaylist p in account.playlists)
                 {
                     if (p.ID == tracksPlaylist)
-                        return p.tracks ?? new List<DeviceTrack>();
+                        return p.tracks;
                 }
             }
             return new List<DeviceTrack>();
@@ -442,7 +442,7 @@ namespace Stubs
         static List<DeviceTrack> SavedTracks()
         {
             DeviceAccount account = CurrentAccount();
-            return account != null && account.savedTracks != null ? account.savedTracks : new List<DeviceTrack>();
+            return account != null ? account.savedTracks : new List<DeviceTrack>();
         }
 
         // Every track in the data file whose title or artist contains the query (any case), each once.
@@ -465,17 +465,17 @@ namespace Stubs
 
         static IEnumerable<DeviceTrack> AllTracks()
         {
-            foreach (DeviceAccount a in Data.accounts ?? new List<DeviceAccount>())
+            foreach (DeviceAccount a in Data.accounts)
             {
-                foreach (DevicePlaylist p in a.playlists ?? new List<DevicePlaylist>())
+                foreach (DevicePlaylist p in a.playlists)
                 {
-                    foreach (DeviceTrack t in p.tracks ?? new List<DeviceTrack>())
+                    foreach (DeviceTrack t in p.tracks)
                         yield return t;
                 }
-                foreach (DeviceTrack t in a.savedTracks ?? new List<DeviceTrack>())
+                foreach (DeviceTrack t in a.savedTracks)
                     yield return t;
             }
-            foreach (DeviceTrack t in Data.catalogue ?? new List<DeviceTrack>())
+            foreach (DeviceTrack t in Data.catalogue)
                 yield return t;
         }
 
@@ -540,18 +540,35 @@ namespace Stubs
             if (path == null)
             {
                 Debug.LogError("[device] data file not found (" + (dataFile ?? "stubs/device/device.json") + "): the device has no songs and no accounts");
-                return new DeviceData();
+                return Complete(null);
             }
             try
             {
                 JsonSerializerOptions options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true, IncludeFields = true, ReadCommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true };
-                return JsonSerializer.Deserialize<DeviceData>(File.ReadAllText(path), options) ?? new DeviceData();
+                return Complete(JsonSerializer.Deserialize<DeviceData>(File.ReadAllText(path), options));
             }
             catch (Exception e)
             {
                 Debug.LogError("[device] cannot read " + path + ": " + e.Message);
-                return new DeviceData();
+                return Complete(null);
             }
+        }
+
+        // Missing lists read as empty ones.
+        static DeviceData Complete(DeviceData d)
+        {
+            d = d ?? new DeviceData();
+            d.songs = d.songs ?? new List<DeviceSong>();
+            d.accounts = d.accounts ?? new List<DeviceAccount>();
+            d.catalogue = d.catalogue ?? new List<DeviceTrack>();
+            foreach (DeviceAccount a in d.accounts)
+            {
+                a.playlists = a.playlists ?? new List<DevicePlaylist>();
+                a.savedTracks = a.savedTracks ?? new List<DeviceTrack>();
+                foreach (DevicePlaylist p in a.playlists)
+                    p.tracks = p.tracks ?? new List<DeviceTrack>();
+            }
+            return d;
         }
 
         static string FindDataFile()

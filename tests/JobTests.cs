@@ -1,0 +1,248 @@
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Jobs 1, 4, 5, 6, 8 and 11 of DESIGN.md, run from the start as the example builds it (Scenes) and driven by the
+/// example's own commands, on the virtual clock, with no CMS.
+/// </summary>
+public class JobTests
+{
+    internal static readonly List<string> Printed = new List<string>();
+    /// <summary>Exceptions the engine logged (a script that threw) since the launch.</summary>
+    internal static readonly List<string> Errors = new List<string>();
+    static bool listening;
+
+    /// <summary>A fresh world (or, given its data folder, the same app started again), launched and past the intro.</summary>
+    internal static void Launch(string keepData = null, bool run = true)
+    {
+        TestWorld.Reset();
+        if (keepData != null)
+            EngineHost.PersistentDataPath = keepData;
+        EngineHost.InternetReachability = NetworkReachability.NotReachable;
+        Stubs.AndroidDevice.DataFile = Path.Combine(TestWorld.RepoRoot, "stubs", "device", "device.json");
+        Stubs.AndroidDevice.Reset();
+        OneSignal.Reset();
+        Printed.Clear();
+        Errors.Clear();
+        if (!listening)
+            EngineHost.Log += line => { if (line.StartsWith("Exception")) Errors.Add(line); };
+        listening = true;
+        Program.Wait = EngineHost.RunSeconds;
+        Program.Print = Printed.Add;
+        Scenes.Start();
+        if (run)
+            EngineHost.RunSeconds(3);
+    }
+
+    internal static void Restart()
+    {
+        Launch(EngineHost.PersistentDataPath);
+    }
+
+    internal static void Do(params string[] lines)
+    {
+        foreach (string line in lines)
+            Assert.True(Program.Command(line), line + ": " + string.Join(" | ", Printed));
+        Assert.DoesNotContain(Printed, p => p.StartsWith("Nothing to tap"));
+        Assert.Empty(Errors);
+    }
+
+    internal static List<string> Screen
+    {
+        get { return EngineHost.TextsOnScreen(); }
+    }
+
+    [Fact]
+    public void Job1_StartShowsSpinnerThenFrontMenuAndStartsServices()
+    {
+        Launch(run: false);
+        LoadingScene loading = Scenes.Loading;
+        EngineHost.Step();
+        Sprite first = loading.spinner.sprite;
+        Assert.Contains(first, loading.spinnerSprites);
+        EngineHost.RunSeconds(0.15f);
+        Assert.NotSame(first, loading.spinner.sprite);
+
+        EngineHost.RunSeconds(3);
+        Assert.True(loading == null, "scene 0 is gone");
+        Assert.True(Scenes.Front.isShown);
+        Assert.Contains("Brush now", Screen);
+        Assert.DoesNotContain("Pick a character", Screen);
+        Assert.Equal(30, Application.targetFrameRate);
+        Assert.True(FlurryAgent.Instance.SessionActive);
+        Assert.True(OneSignal.Registered);
+        Assert.Equal("True", OneSignal.Tags["Enabled"]);
+        Assert.True(Facebook.Unity.FB.IsInitialized);
+
+        Do("help");
+        Assert.Contains(Printed, p => p.Contains("CustomiseButton") && p.Contains("DebugButton") && p.Contains("DanceTab"));
+        Assert.False(Program.Command("fly away"));
+    }
+
+    [Fact]
+    public void Job4_CustomiseTabsCarouselsAndSavedChoice()
+    {
+        Launch();
+        CustomiseMenu menu = Scenes.Customise;
+        Do("tap CustomiseButton", "wait 1");
+        Assert.Contains("Pick a character", Screen);
+        string first = menu.itemTitleText.text;
+        Assert.Contains(first, Screen);
+
+        Do("tap NextButton", "wait 3");
+        string second = menu.itemTitleText.text;
+        Assert.NotEqual(first, second);
+        Assert.Equal(menu.currentCharacter.id, PlayerPrefs.GetInt("Character"));
+        Do("tap PrevButton", "wait 3");
+        Assert.Equal(first, menu.itemTitleText.text);
+        Do("swipe left", "wait 3");
+        Assert.Equal(second, menu.itemTitleText.text);
+
+        Do("tap BackgroundTab", "wait 1");
+        Assert.Contains("Pick a background", Screen);
+        string background = menu.itemTitleText.text;
+        Do("tap NextButton", "wait 1");
+        Assert.NotEqual(background, menu.itemTitleText.text);
+
+        Do("tap SongTab", "wait 1");
+        Assert.Contains("Pick a song", Screen);
+        string songName = menu.songTitleText.text;
+        Assert.Contains(songName, Screen);
+        Do("tap NextButton", "wait 2");
+        Assert.NotEqual(songName, menu.songTitleText.text);
+        Do("swipe right", "wait 2");
+        Assert.Equal(songName, menu.songTitleText.text);
+
+        Do("tap DanceTab", "wait 1");
+        Assert.Contains("Pick a dance", Screen);
+        string dance = menu.itemTitleText.text;
+        Do("tap NextButton", "wait 1");
+        Assert.NotEqual(dance, menu.itemTitleText.text);
+        int danceId = menu.currentDance.id;
+
+        // Kept after a restart, since "save last customisation" is on.
+        Restart();
+        Do("tap CustomiseButton", "wait 1");
+        Assert.Equal(second, Scenes.Customise.itemTitleText.text);
+        Assert.Equal(danceId, BrushConfig.Load().DanceID);
+
+        // The Brush tab starts brushing with what is shown.
+        Do("tap BrushTab", "wait 1");
+        Assert.True(Scenes.BrushNow.isShown);
+    }
+
+    [Fact]
+    public void Job5_BrushingCountsDownRunsTheClockPausesAndSkips()
+    {
+        Launch();
+        BrushNowMenu brush = Scenes.BrushNow;
+        Do("tap BrushButton", "wait 0.2");
+        Assert.True(brush.countDownImage.gameObject.activeSelf);
+        Assert.Same(brush.countDownSprites[0], brush.countDownImage.sprite);
+        Assert.Contains("2:00", Screen);
+        Do("wait 1.5");
+        Assert.Same(brush.countDownSprites[1], brush.countDownImage.sprite);
+
+        Do("wait 3.5");
+        Assert.False(brush.countDownImage.gameObject.activeSelf);
+        Assert.Contains("1:59", Screen);
+        Assert.True(Scenes.Slider.val < 1f && Scenes.Slider.val > 0.95f);
+        Assert.Same(brush.currentTrack.clip, brush.audioSourceForSong.clip);
+        Assert.Contains("Started Brushing", FlurryAgent.Events);
+
+        Do("wait 15");
+        Assert.Contains("1:44", Screen);
+        Assert.Contains("Great", Screen);
+        Assert.Contains("start!", Screen);
+
+        Do("tap PauseButton", "wait 1");
+        Assert.True(Scenes.Pause.isShown);
+        Assert.Contains("Resume", Screen);
+        float val = Scenes.Slider.val;
+        Do("wait 3");
+        Assert.Equal(val, Scenes.Slider.val);
+        Do("tap ResumeButton", "wait 2");
+        Assert.True(brush.isShown);
+        Assert.True(Scenes.Slider.val < val);
+
+        Do("tap SkipButton", "wait 3");
+        Assert.Contains(brush.timerText.text, new[] { "0:01", "0:02", "0:03" });
+        Do("wait 3");
+        Assert.True(Scenes.EndScreen.isShown);
+        Assert.False(brush.isShown);
+    }
+
+    [Fact]
+    public void Job6_EndScreenCountsUpAndDoneGoesBack()
+    {
+        Launch();
+        int before = ContentController.Instance.GetBrushCounter();
+        Do("tap BrushButton", "wait 5", "tap SkipButton", "wait 6");
+        BrushTimeEndScreen end = Scenes.EndScreen;
+        Assert.True(end.isShown);
+        Assert.Equal(before + 1, ContentController.Instance.GetBrushCounter());
+        Assert.Equal((before + 1).ToString(), end.NumberOfBrushesText.text);
+        Assert.Contains("Well", Screen);
+        Assert.Contains("done!", Screen);
+
+        // Sparkle, the brush animation, then (no catalogue: everything is unlocked) confetti and clapping.
+        Do("wait 7");
+        Assert.True(end.ToothBrushAnimation.gameObject.activeSelf);
+        Assert.Contains("You've unlocked everything!", Screen);
+        Assert.True(end.confettiParticles.isPlaying);
+
+        Do("tap DoneButton", "wait 1");
+        Assert.True(Scenes.Front.isShown);
+        Assert.False(end.isShown);
+        Assert.Contains("Brush now", Screen);
+
+        // Stop from the pause menu goes back to the front menu without counting a brush.
+        Do("tap BrushButton", "wait 6", "tap PauseButton", "wait 1", "tap StopButton", "wait 1");
+        Assert.True(Scenes.Front.isShown);
+        Assert.False(Scenes.BrushNow.isShown);
+        Assert.Equal(before + 1, ContentController.Instance.GetBrushCounter());
+        Assert.Equal("2:00", Scenes.BrushNow.timerText.text);
+    }
+
+    [Fact]
+    public void Job8_SettingsTogglesAreSavedAndKept()
+    {
+        Launch();
+        Do("tap SettingsButton", "wait 1");
+        Assert.Contains("Save last customisation", Screen);
+        Assert.Contains("Log in to streaming", Screen);
+        Assert.True(Scenes.Settings.customisationToggle.isOn);
+        Assert.True(Scenes.Settings.allowPushToggle.isOn);
+
+        Do("tap SaveCustomisationToggle", "tap AllowPushToggle", "tap SettingsBackButton", "wait 1");
+        Assert.True(Scenes.Front.isShown);
+        Assert.Equal("False", OneSignal.Tags["Enabled"]);
+
+        Restart();
+        Assert.False(AppSettings.Load().SaveLastCustomisation);
+        Do("tap SettingsButton", "wait 1");
+        Assert.False(Scenes.Settings.customisationToggle.isOn);
+        Assert.False(Scenes.Settings.allowPushToggle.isOn);
+        Assert.Same(Scenes.Settings.customisationToggle.offSprite, Scenes.Settings.customisationToggle.switchImage.sprite);
+    }
+
+    [Fact]
+    public void Job11_AboutDebugCounterAndScreenshots()
+    {
+        Launch();
+        Do("tap AboutButton", "wait 1");
+        Assert.True(Scenes.About.isShown);
+        Assert.Contains("About", Screen);
+        int count = ContentController.Instance.GetBrushCounter();
+        Do("tap DebugButton", "tap DebugButton");
+        Assert.Equal(count + 2, ContentController.Instance.GetBrushCounter());
+        Do("tap AboutBackButton", "wait 1");
+        Assert.True(Scenes.Front.isShown);
+
+        Do("key P", "wait 0.1", "key L", "wait 0.1");
+        Assert.True(File.Exists(Path.Combine(EngineHost.PersistentDataPath, "Screenshot.png")));
+        Assert.True(File.Exists(Path.Combine(EngineHost.PersistentDataPath, "LargeScreenshot.png")));
+    }
+}
