@@ -2,7 +2,6 @@
 // runs frames in real time and turns typed lines into what a user does on the device and what the device answers.
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
@@ -19,7 +18,7 @@ public static class Program
 
     public static readonly string[] Help =
     {
-        "tap <name>            tap a button or toggle by its object's name",
+        "tap <name>            tap a button or toggle by its object's name (a streaming list row: by its title)",
         "swipe left|right      drag across the screen",
         "key <KeyCode>         press a key (P: screenshot, L: large screenshot)",
         "answer <text>         answer the device's question dialog; cancel / ok: close the dialog",
@@ -51,7 +50,7 @@ public static class Program
         Directory.CreateDirectory(data);
         EngineHost.PersistentDataPath = Path.GetFullPath(data);
         EngineHost.ResourcesFolder = Path.Combine(RepoRoot, "src", "Resources");
-        Stubs.AndroidDevice.DataFile = Path.Combine(RepoRoot, "stubs", "device", "device.json");
+        Stubs.AndroidDevice.DataFile = Path.Combine(RepoRoot, "stubs", "Device", "device.json");
         EngineHost.InternetReachability = CmsAnswers(Environment.GetEnvironmentVariable("BRUSHTIME_CMS_URL"))
             ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
         Console.WriteLine("Brush Time: data in " + EngineHost.PersistentDataPath + ", network " + Application.internetReachability + ". Type help.");

@@ -1,5 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -14,16 +18,17 @@ public class JobTests
     internal static readonly List<string> Errors = new List<string>();
     static bool listening;
 
-    /// <summary>A fresh world (or, given its data folder, the same app started again), launched and past the intro.</summary>
-    internal static void Launch(string keepData = null, bool run = true)
+    /// <summary>A fresh world (or, given its data folder, the same app started again), launched and past the intro;
+    /// offline, or online with the CMS at cmsUrl.</summary>
+    internal static void Launch(string keepData = null, bool run = true, string cmsUrl = null)
     {
+        Environment.SetEnvironmentVariable("BRUSHTIME_CMS_URL", cmsUrl);
         TestWorld.Reset();
         if (keepData != null)
             EngineHost.PersistentDataPath = keepData;
-        EngineHost.InternetReachability = NetworkReachability.NotReachable;
-        Stubs.AndroidDevice.DataFile = Path.Combine(TestWorld.RepoRoot, "stubs", "device", "device.json");
+        EngineHost.InternetReachability = cmsUrl != null ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
+        Stubs.AndroidDevice.DataFile = Path.Combine(TestWorld.RepoRoot, "stubs", "Device", "device.json");
         Stubs.AndroidDevice.Reset();
-        OneSignal.Reset();
         Printed.Clear();
         Errors.Clear();
         if (!listening)
@@ -34,11 +39,25 @@ public class JobTests
         Scenes.Start();
         if (run)
             EngineHost.RunSeconds(3);
+        if (run && cmsUrl != null)
+            StepUntil(() => ContentDownloadController.Instance.HasCache);
     }
 
-    internal static void Restart()
+    /// <summary>Runs frames until done, for answers that come over the network in real time.</summary>
+    internal static void StepUntil(Func<bool> done)
     {
-        Launch(EngineHost.PersistentDataPath);
+        Stopwatch clock = Stopwatch.StartNew();
+        while (!done())
+        {
+            Assert.True(clock.Elapsed.TotalSeconds < 10, "gave up waiting");
+            EngineHost.Step();
+            Thread.Sleep(1);
+        }
+    }
+
+    internal static void Restart(string cmsUrl = null)
+    {
+        Launch(EngineHost.PersistentDataPath, true, cmsUrl);
     }
 
     internal static void Do(params string[] lines)
@@ -49,7 +68,7 @@ public class JobTests
         Assert.Empty(Errors);
     }
 
-    internal static List<string> Screen
+    internal static List<string> OnScreen
     {
         get { return EngineHost.TextsOnScreen(); }
     }
@@ -68,8 +87,8 @@ public class JobTests
         EngineHost.RunSeconds(3);
         Assert.True(loading == null, "scene 0 is gone");
         Assert.True(Scenes.Front.isShown);
-        Assert.Contains("Brush now", Screen);
-        Assert.DoesNotContain("Pick a character", Screen);
+        Assert.Contains("Brush now", OnScreen);
+        Assert.DoesNotContain("Pick a character", OnScreen);
         Assert.Equal(30, Application.targetFrameRate);
         Assert.True(FlurryAgent.Instance.SessionActive);
         Assert.True(OneSignal.Registered);
@@ -87,9 +106,9 @@ public class JobTests
         Launch();
         CustomiseMenu menu = Scenes.Customise;
         Do("tap CustomiseButton", "wait 1");
-        Assert.Contains("Pick a character", Screen);
+        Assert.Contains("Pick a character", OnScreen);
         string first = menu.itemTitleText.text;
-        Assert.Contains(first, Screen);
+        Assert.Contains(first, OnScreen);
 
         Do("tap NextButton", "wait 3");
         string second = menu.itemTitleText.text;
@@ -101,22 +120,22 @@ public class JobTests
         Assert.Equal(second, menu.itemTitleText.text);
 
         Do("tap BackgroundTab", "wait 1");
-        Assert.Contains("Pick a background", Screen);
+        Assert.Contains("Pick a background", OnScreen);
         string background = menu.itemTitleText.text;
         Do("tap NextButton", "wait 1");
         Assert.NotEqual(background, menu.itemTitleText.text);
 
         Do("tap SongTab", "wait 1");
-        Assert.Contains("Pick a song", Screen);
+        Assert.Contains("Pick a song", OnScreen);
         string songName = menu.songTitleText.text;
-        Assert.Contains(songName, Screen);
+        Assert.Contains(songName, OnScreen);
         Do("tap NextButton", "wait 2");
         Assert.NotEqual(songName, menu.songTitleText.text);
         Do("swipe right", "wait 2");
         Assert.Equal(songName, menu.songTitleText.text);
 
         Do("tap DanceTab", "wait 1");
-        Assert.Contains("Pick a dance", Screen);
+        Assert.Contains("Pick a dance", OnScreen);
         string dance = menu.itemTitleText.text;
         Do("tap NextButton", "wait 1");
         Assert.NotEqual(dance, menu.itemTitleText.text);
@@ -141,25 +160,25 @@ public class JobTests
         Do("tap BrushButton", "wait 0.2");
         Assert.True(brush.countDownImage.gameObject.activeSelf);
         Assert.Same(brush.countDownSprites[0], brush.countDownImage.sprite);
-        Assert.Contains("2:00", Screen);
+        Assert.Contains("2:00", OnScreen);
         Do("wait 1.5");
         Assert.Same(brush.countDownSprites[1], brush.countDownImage.sprite);
 
         Do("wait 3.5");
         Assert.False(brush.countDownImage.gameObject.activeSelf);
-        Assert.Contains("1:59", Screen);
+        Assert.Contains("1:59", OnScreen);
         Assert.True(Scenes.Slider.val < 1f && Scenes.Slider.val > 0.95f);
         Assert.Same(brush.currentTrack.clip, brush.audioSourceForSong.clip);
         Assert.Contains("Started Brushing", FlurryAgent.Events);
 
         Do("wait 15");
-        Assert.Contains("1:44", Screen);
-        Assert.Contains("Great", Screen);
-        Assert.Contains("start!", Screen);
+        Assert.Contains("1:44", OnScreen);
+        Assert.Contains("Great", OnScreen);
+        Assert.Contains("start!", OnScreen);
 
         Do("tap PauseButton", "wait 1");
         Assert.True(Scenes.Pause.isShown);
-        Assert.Contains("Resume", Screen);
+        Assert.Contains("Resume", OnScreen);
         float val = Scenes.Slider.val;
         Do("wait 3");
         Assert.Equal(val, Scenes.Slider.val);
@@ -184,19 +203,19 @@ public class JobTests
         Assert.True(end.isShown);
         Assert.Equal(before + 1, ContentController.Instance.GetBrushCounter());
         Assert.Equal((before + 1).ToString(), end.NumberOfBrushesText.text);
-        Assert.Contains("Well", Screen);
-        Assert.Contains("done!", Screen);
+        Assert.Contains("Well", OnScreen);
+        Assert.Contains("done!", OnScreen);
 
         // Sparkle, the brush animation, then (no catalogue: everything is unlocked) confetti and clapping.
         Do("wait 7");
         Assert.True(end.ToothBrushAnimation.gameObject.activeSelf);
-        Assert.Contains("You've unlocked everything!", Screen);
+        Assert.Contains("You've unlocked everything!", OnScreen);
         Assert.True(end.confettiParticles.isPlaying);
 
         Do("tap DoneButton", "wait 1");
         Assert.True(Scenes.Front.isShown);
         Assert.False(end.isShown);
-        Assert.Contains("Brush now", Screen);
+        Assert.Contains("Brush now", OnScreen);
 
         // Stop from the pause menu goes back to the front menu without counting a brush.
         Do("tap BrushButton", "wait 6", "tap PauseButton", "wait 1", "tap StopButton", "wait 1");
@@ -211,8 +230,8 @@ public class JobTests
     {
         Launch();
         Do("tap SettingsButton", "wait 1");
-        Assert.Contains("Save last customisation", Screen);
-        Assert.Contains("Log in to streaming", Screen);
+        Assert.Contains("Save last customisation", OnScreen);
+        Assert.Contains("Log in to streaming", OnScreen);
         Assert.True(Scenes.Settings.customisationToggle.isOn);
         Assert.True(Scenes.Settings.allowPushToggle.isOn);
 
@@ -234,7 +253,7 @@ public class JobTests
         Launch();
         Do("tap AboutButton", "wait 1");
         Assert.True(Scenes.About.isShown);
-        Assert.Contains("About", Screen);
+        Assert.Contains("About", OnScreen);
         int count = ContentController.Instance.GetBrushCounter();
         Do("tap DebugButton", "tap DebugButton");
         Assert.Equal(count + 2, ContentController.Instance.GetBrushCounter());

@@ -43,7 +43,7 @@ namespace Stubs
 
         // ---- host side ----
 
-        /// <summary>The data file; null looks for stubs/device/device.json from the current folder up.</summary>
+        /// <summary>The data file; null looks for stubs/Device/device.json from the current folder up.</summary>
         public static string DataFile
         {
             get { return dataFile; }
@@ -539,7 +539,7 @@ namespace Stubs
             string path = FindDataFile();
             if (path == null)
             {
-                Debug.LogError("[device] data file not found (" + (dataFile ?? "stubs/device/device.json") + "): the device has no songs and no accounts");
+                Debug.LogError("[device] data file not found (" + (dataFile ?? "stubs/Device/device.json") + "): the device has no songs and no accounts");
                 return Complete(null);
             }
             try
@@ -575,7 +575,7 @@ namespace Stubs
         {
             if (dataFile != null)
                 return File.Exists(dataFile) ? dataFile : null;
-            string relative = Path.Combine("stubs", "device", "device.json");
+            string relative = Path.Combine("stubs", "Device", "device.json");
             foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
             {
                 string dir = start;
