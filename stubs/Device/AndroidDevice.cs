@@ -166,7 +166,7 @@ namespace Stubs
             json["artist"] = song.artist;
             json["songName"] = song.songName;
             json["path"] = song.path;
-            Send(SpotifyObject, "OnPickedSongFromDevice", ToJson(json));
+            Send(SpotifyObject, "PickedSongFromDevice", ToJson(json));
             return true;
         }
 
@@ -178,12 +178,12 @@ namespace Stubs
             if (account == null)
             {
                 Debug.Log("[device] streaming login failed: no account \"" + accountName + "\"");
-                Send(SpotifyObject, "OnLoginFailed", "");
+                Send(SpotifyObject, "LoginFailed", "");
                 return false;
             }
             loggedInAccount = account.name;
             Debug.Log("[device] streaming login: " + account.name + (account.premium ? " (premium)" : " (not premium)"));
-            Send(SpotifyObject, "OnLoginSuccessfull", account.name);
+            Send(SpotifyObject, "LoginSucceeded", account.name);
             return true;
         }
 
@@ -191,14 +191,14 @@ namespace Stubs
         {
             loginPending = false;
             Debug.Log("[device] streaming login failed");
-            Send(SpotifyObject, "OnLoginFailed", "");
+            Send(SpotifyObject, "LoginFailed", "");
         }
 
         public static void CancelLogin()
         {
             loginPending = false;
             Debug.Log("[device] streaming login cancelled");
-            Send(SpotifyObject, "OnLoginCancelled", "");
+            Send(SpotifyObject, "LoginCancelled", "");
         }
 
         // ---- bridge side (AndroidJavaObject) ----
@@ -268,7 +268,7 @@ namespace Stubs
                     loggedInAccount = "";
                     streamingState = "stopped";
                     Debug.Log("[device] streaming logout");
-                    Send(SpotifyObject, "OnLogout", "");
+                    Send(SpotifyObject, "LoggedOut", "");
                     return null;
                 case "GetLoggedInAccount":
                     return LoggedInAccount;
@@ -287,25 +287,25 @@ namespace Stubs
                 case "GetTracksForPlaylist":
                     tracksPlaylist = Arg(args, 0);
                     tracksPage = 0;
-                    SendTracksPage(PlaylistTracks(), ref tracksPage, true, "OnReachedEndOfPlaylistTracks");
+                    SendTracksPage(PlaylistTracks(), ref tracksPage, true, "ReachedEndOfPlaylistTracks");
                     return null;
                 case "GetMoreTracksForPlaylist":
-                    SendTracksPage(PlaylistTracks(), ref tracksPage, false, "OnReachedEndOfPlaylistTracks");
+                    SendTracksPage(PlaylistTracks(), ref tracksPage, false, "ReachedEndOfPlaylistTracks");
                     return null;
                 case "GetSavedTracks":
                     savedPage = 0;
-                    SendTracksPage(SavedTracks(), ref savedPage, true, "OnReachedEndOfSavedTracks");
+                    SendTracksPage(SavedTracks(), ref savedPage, true, "ReachedEndOfSavedTracks");
                     return null;
                 case "GetMoreSavedTracks":
-                    SendTracksPage(SavedTracks(), ref savedPage, false, "OnReachedEndOfSavedTracks");
+                    SendTracksPage(SavedTracks(), ref savedPage, false, "ReachedEndOfSavedTracks");
                     return null;
                 case "GetResultsForSearch":
                     searchQuery = Arg(args, 0) ?? "";
                     searchPage = 0;
-                    SendTracksPage(SearchResults(), ref searchPage, true, "OnReachedEndOfSearchTracks");
+                    SendTracksPage(SearchResults(), ref searchPage, true, "ReachedEndOfSearchTracks");
                     return null;
                 case "GetMoreResultsForSearch":
-                    SendTracksPage(SearchResults(), ref searchPage, false, "OnReachedEndOfSearchTracks");
+                    SendTracksPage(SearchResults(), ref searchPage, false, "ReachedEndOfSearchTracks");
                     return null;
                 case "PlaySpotifyTrack":
                     played = Arg(args, 0);
@@ -399,14 +399,14 @@ namespace Stubs
             int size = PageSize;
             if (!first && playlistsPage * size >= all.Count)
             {
-                Send(SpotifyObject, "OnReachedEndOfPlaylists", "");
+                Send(SpotifyObject, "ReachedEndOfPlaylists", "");
                 return;
             }
             List<Dictionary<string, string>> page = new List<Dictionary<string, string>>();
             for (int i = playlistsPage * size; i < all.Count && i < (playlistsPage + 1) * size; i++)
                 page.Add(Item(all[i].title, all[i].owner, all[i].ID));
             playlistsPage++;
-            Send(SpotifyObject, "PlaylistsRecieved", ToJson(page));
+            Send(SpotifyObject, "ReceivedPlaylists", ToJson(page));
         }
 
         // The first call sends page one (maybe empty); each later call the next page, or the end-of-list message.
@@ -422,7 +422,7 @@ namespace Stubs
             for (int i = pageIndex * size; i < all.Count && i < (pageIndex + 1) * size; i++)
                 page.Add(Item(all[i].title, all[i].artist, all[i].ID));
             pageIndex++;
-            Send(SpotifyObject, "TracksRecieved", ToJson(page));
+            Send(SpotifyObject, "ReceivedTracks", ToJson(page));
         }
 
         static List<DeviceTrack> PlaylistTracks()
