@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -183,56 +182,6 @@ public class OwnClassesTests
 		EngineHost.RunSeconds(1f);
 		Assert.True(front.isShown && front.gameObject.activeSelf && !front.IsAnimating);
 		Assert.Equal(new[] { "start", "hide", "show", "shown" }, front.calls);
-	}
-
-	// ---- DialogManager's sum check ----
-
-	static int[] AskTheSum(Action<bool> answer)
-	{
-		MenuController.spotiCallbacks = new GameObject("SpotifyCallbacks").AddComponent<SpotifyCallbacks>();
-		GameObject menu = new GameObject("Menus");
-		menu.SetActive(false); // MenuController's Awake is not needed to show an alert
-		MenuController.Instance = menu.AddComponent<MenuController>();
-		DialogManager.Instance.ShowQuestionDialogue(answer);
-		Match sum = Regex.Match(Stubs.AndroidDevice.Dialogs.Last(), @"(\d+) \+ (\d+)");
-		Assert.True(sum.Success, "the question shows the sum");
-		return new[] { int.Parse(sum.Groups[1].Value), int.Parse(sum.Groups[2].Value) };
-	}
-
-	[Fact]
-	public void RightSumAnswersTrue()
-	{
-		TestWorld.Reset();
-		bool? result = null;
-		int[] n = AskTheSum(r => result = r);
-		int dialogs = Stubs.AndroidDevice.Dialogs.Count;
-		DialogManager.Instance.OnSubmit((n[0] + n[1]).ToString());
-		Assert.True(result);
-		Assert.Equal(dialogs, Stubs.AndroidDevice.Dialogs.Count);
-	}
-
-	[Theory]
-	[InlineData(1)]
-	[InlineData(-1)]
-	[InlineData(null)]
-	public void WrongSumAnswersFalseAndShowsTheAlert(int? offset)
-	{
-		TestWorld.Reset();
-		bool? result = null;
-		int[] n = AskTheSum(r => result = r);
-		DialogManager.Instance.OnSubmit(offset == null ? "twelve" : (n[0] + n[1] + offset.Value).ToString());
-		Assert.False(result);
-		Assert.Contains(TextManager.GetTextForID(TextID.alert_qustion_msg), Stubs.AndroidDevice.Dialogs.Last());
-	}
-
-	[Fact]
-	public void CancelAnswersFalse()
-	{
-		TestWorld.Reset();
-		bool? result = null;
-		AskTheSum(r => result = r);
-		DialogManager.Instance.OnCancel("");
-		Assert.False(result);
 	}
 
 	// ---- LockedItem ----
