@@ -95,11 +95,12 @@ public static class Program
         return 0;
     }
 
-    /// <summary>A quick probe of the CMS address; no address set counts as reachable.</summary>
+    /// <summary>Whether the device is online: a quick probe of the CMS address, the only server this machine reaches.</summary>
     static bool CmsAnswers(string url)
     {
+        // Unset, the code's own addresses stay, and they lie outside what this machine reaches.
         if (string.IsNullOrEmpty(url))
-            return true;
+            return false;
         try
         {
             using (var http = new HttpClient { Timeout = TimeSpan.FromSeconds(2) })

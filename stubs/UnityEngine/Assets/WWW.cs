@@ -225,20 +225,10 @@ namespace UnityEngine
     }
 
     /// <summary>An asynchronous bundle load: the asset is made at once, the request is done on the next frame.</summary>
-    public class AssetBundleRequest : AsyncOperation
+    public class AssetBundleRequest : ResourceRequest
     {
-        private readonly Object m_Asset;
-
-        internal AssetBundleRequest(Object asset)
+        internal AssetBundleRequest(Object asset) : base(asset)
         {
-            m_Asset = asset;
-            EngineHost.RunOnMainThread(() =>
-            {
-                progress = 1f;
-                isDone = true;
-            });
         }
-
-        public Object asset { get { return m_Asset; } }
     }
 }
