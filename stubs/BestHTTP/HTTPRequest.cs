@@ -26,7 +26,6 @@ namespace BestHTTP
         public bool UseStreaming { get; set; }
         public int StreamFragmentSize { get; set; }
         public bool DisableCache { get; set; }
-        public HTTPResponse Response { get; private set; }
         /// <summary>Called on the main loop with the bytes received so far and the length (0 when unknown).</summary>
         public OnDownloadProgressDelegate OnProgress;
 
@@ -89,7 +88,6 @@ namespace BestHTTP
                 {
                     response = new HTTPResponse();
                     response.StatusCode = (int)reply.StatusCode;
-                    response.Message = reply.ReasonPhrase;
                     long length = reply.Content.Headers.ContentLength ?? 0;
                     if (UseStreaming && response.IsSuccess)
                         await ReadStreamed(gen, token, response, body, length);
@@ -128,7 +126,6 @@ namespace BestHTTP
         // The body in fragments of StreamFragmentSize; one callback per batch that reached the main loop.
         async Task ReadStreamed(object gen, CancellationToken token, HTTPResponse response, Stream body, long length)
         {
-            response.IsStreamed = true;
             int size = Math.Max(1, StreamFragmentSize);
             long downloaded = 0;
             while (true)
@@ -202,7 +199,6 @@ namespace BestHTTP
 
         void Finish(HTTPResponse response)
         {
-            Response = response;
             if (Callback != null)
                 Callback(this, response);
         }

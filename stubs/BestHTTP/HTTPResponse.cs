@@ -13,9 +13,7 @@ namespace BestHTTP
         internal bool finalDelivered;
 
         public int StatusCode { get; internal set; }
-        public string Message { get; internal set; }
         public bool IsSuccess { get { return StatusCode >= 200 && StatusCode < 300; } }
-        public bool IsStreamed { get; internal set; }
         public bool IsStreamingFinished { get; internal set; }
         public byte[] Data { get; internal set; }
 

@@ -32,7 +32,6 @@ namespace Stubs
         static string loggedInAccount = "";
         static string played;
         static string playerState = "stopped";
-        static float volume = 1f;
         static string streamingState = "stopped";
         static int playlistsPage;
         static string tracksPlaylist;
@@ -69,12 +68,6 @@ namespace Stubs
         /// <summary>The device player: "playing", "paused" or "stopped".</summary>
         public static string PlayerState { get { return playerState ?? "stopped"; } }
 
-        /// <summary>The device player's volume (0..1).</summary>
-        public static float Volume { get { return volume; } }
-
-        /// <summary>The streaming player: "playing", "paused" or "stopped".</summary>
-        public static string StreamingState { get { return streamingState ?? "stopped"; } }
-
         /// <summary>The streaming account logged in, "" when none.</summary>
         public static string LoggedInAccount { get { return loggedInAccount ?? ""; } }
 
@@ -97,7 +90,6 @@ namespace Stubs
             loggedInAccount = "";
             played = null;
             playerState = "stopped";
-            volume = 1f;
             streamingState = "stopped";
             playlistsPage = 0;
             tracksPlaylist = null;
@@ -259,7 +251,6 @@ namespace Stubs
                     Debug.Log("[device] player: stop");
                     return null;
                 case "SetBuiltInVolume":
-                    volume = args != null && args.Length > 0 ? Convert.ToSingle(args[0], CultureInfo.InvariantCulture) : 1f;
                     return null;
                 case "AuthenticateSpotify":
                     AuthenticateSpotify();

@@ -13,9 +13,6 @@ namespace UnityEngine
             this.className = className;
         }
 
-        /// <summary>The Java class this object is an instance of.</summary>
-        public string ClassName { get { return className; } }
-
         public void Call(string methodName, params object[] args)
         {
             AndroidDevice.Call(className, methodName, args);
@@ -24,11 +21,6 @@ namespace UnityEngine
         public ReturnType Call<ReturnType>(string methodName, params object[] args)
         {
             return As<ReturnType>(AndroidDevice.Call(className, methodName, args));
-        }
-
-        public void CallStatic(string methodName, params object[] args)
-        {
-            AndroidDevice.CallStatic(className, methodName, args);
         }
 
         public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)

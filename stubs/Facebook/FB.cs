@@ -10,13 +10,10 @@ namespace Facebook.Unity
     public interface IResult
     {
         string Error { get; }
-        bool Cancelled { get; }
-        string RawResult { get; }
     }
 
     public interface IShareResult : IResult
     {
-        string PostId { get; }
     }
 
     /// <summary>What the game asked to share (host side).</summary>
@@ -71,7 +68,7 @@ namespace Facebook.Unity
             EngineHost.RunOnMainThread(() =>
             {
                 if (callback != null)
-                    callback(new ShareResult(contentURL));
+                    callback(new ShareResult());
             });
         }
 
@@ -83,16 +80,7 @@ namespace Facebook.Unity
 
         class ShareResult : IShareResult
         {
-            public ShareResult(Uri link)
-            {
-                PostId = string.Empty;
-                RawResult = "{\"link\":\"" + link + "\"}";
-            }
-
             public string Error { get { return null; } }
-            public bool Cancelled { get { return false; } }
-            public string RawResult { get; private set; }
-            public string PostId { get; private set; }
         }
     }
 }

@@ -41,12 +41,8 @@ public class FlurryAgent
         }
     }
 
-    /// <summary>Host side: whether a session is running, and the key it was started with.</summary>
+    /// <summary>Host side: whether a session is running.</summary>
     public bool SessionActive { get; private set; }
-    public string ApiKey { get; private set; }
-    public bool LogEnabled { get; private set; }
-    public bool ReportLocation { get; private set; }
-    public long ContinueSessionMillis { get; private set; }
 
     /// <summary>Host side: forgets the agent, its sessions and the events.</summary>
     public static void Reset()
@@ -58,22 +54,18 @@ public class FlurryAgent
 
     public void setLogEnabled(bool enabled)
     {
-        LogEnabled = enabled;
     }
 
     public void setReportLocation(bool report)
     {
-        ReportLocation = report;
     }
 
     public void setContinueSessionMillis(long millis)
     {
-        ContinueSessionMillis = millis;
     }
 
     public void onStartSession(string apiKey)
     {
-        ApiKey = apiKey;
         SessionActive = true;
         Debug.Log("[analytics] start session, key " + apiKey);
     }

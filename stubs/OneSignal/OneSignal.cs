@@ -13,15 +13,11 @@ public static class OneSignal
 
     // Non-readonly: tests reset statics by reflection.
     static Dictionary<string, string> tags = new Dictionary<string, string>();
-    static NotificationReceived notificationHandler;
-    static string appId;
     static bool registered;
     static string playerId;
 
     /// <summary>Host side: the tags the game sent, by key.</summary>
     public static Dictionary<string, string> Tags { get { return tags; } }
-    /// <summary>Host side: the app id given to Init, null before it.</summary>
-    public static string AppId { get { return appId; } }
     /// <summary>Host side: whether RegisterForPushNotifications was called.</summary>
     public static bool Registered { get { return registered; } }
     /// <summary>Host side: the id this device reports (made up once per run).</summary>
@@ -39,17 +35,13 @@ public static class OneSignal
     public static void Reset()
     {
         tags = new Dictionary<string, string>();
-        notificationHandler = null;
         idsAvailableDelegate = null;
-        appId = null;
         registered = false;
         playerId = null;
     }
 
     public static void Init(string appId, string googleProjectNumber, NotificationReceived inNotificationDelegate)
     {
-        OneSignal.appId = appId;
-        notificationHandler = inNotificationDelegate;
         Debug.Log("[push] Init app " + appId + " project " + googleProjectNumber);
     }
 
@@ -75,13 +67,5 @@ public static class OneSignal
     {
         Tags[key] = value;
         Debug.Log("[push] tag " + key + " = " + value);
-    }
-
-    /// <summary>Host side: a notification arrives; the handler given to Init gets it at once.</summary>
-    public static void ReceiveNotification(string message, Dictionary<string, object> additionalData, bool isActive)
-    {
-        Debug.Log("[push] notification: " + message);
-        if (notificationHandler != null)
-            notificationHandler(message, additionalData ?? new Dictionary<string, object>(), isActive);
     }
 }

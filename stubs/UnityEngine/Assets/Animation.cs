@@ -15,11 +15,6 @@ namespace UnityEngine
 
         public AnimatorOverrideController() { }
 
-        public AnimatorOverrideController(RuntimeAnimatorController controller)
-        {
-            runtimeAnimatorController = controller;
-        }
-
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
         public AnimationClip this[string name]
@@ -39,19 +34,14 @@ namespace UnityEngine
 
     public enum AvatarTarget
     {
-        Root = 0, Body = 1, LeftFoot = 2, RightFoot = 3, LeftHand = 4, RightHand = 5,
+        Root = 0,
     }
 
     public struct MatchTargetWeightMask
     {
         public MatchTargetWeightMask(Vector3 positionXYZWeight, float rotationWeight)
         {
-            this.positionXYZWeight = positionXYZWeight;
-            this.rotationWeight = rotationWeight;
         }
-
-        public Vector3 positionXYZWeight { get; set; }
-        public float rotationWeight { get; set; }
     }
 
     /// <summary>The state an Animator layer is in.</summary>
@@ -59,13 +49,10 @@ namespace UnityEngine
     {
         private readonly string m_Name;
 
-        internal AnimatorStateInfo(string name, float normalizedTime)
+        internal AnimatorStateInfo(string name)
         {
             m_Name = name ?? string.Empty;
-            this.normalizedTime = normalizedTime;
         }
-
-        public float normalizedTime { get; private set; }
 
         /// <summary>True for the state's name, or its name under "Base Layer.".</summary>
         public bool IsName(string name)
@@ -78,31 +65,20 @@ namespace UnityEngine
 
     /// <summary>
     /// Keeps parameters (floats, bools, triggers) and the current state: Play sets the state; a trigger is
-    /// only recorded (GetBool reads it, as in Unity).
+    /// only recorded.
     /// </summary>
     public class Animator : Behaviour
     {
         private Dictionary<string, float> m_Floats;
         private Dictionary<string, bool> m_Bools;
         private string m_State = string.Empty;
-        private float m_StateTime;
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public float speed { get; set; } = 1f;
-
-        /// <summary>True after MatchTarget until another state is played.</summary>
-        public bool isMatchingTarget { get; private set; }
 
         public void SetFloat(string name, float value)
         {
             if (m_Floats == null) m_Floats = new Dictionary<string, float>();
             m_Floats[name] = value;
-        }
-
-        public float GetFloat(string name)
-        {
-            float value;
-            return m_Floats != null && m_Floats.TryGetValue(name, out value) ? value : 0f;
         }
 
         public void SetBool(string name, bool value)
@@ -111,66 +87,37 @@ namespace UnityEngine
             m_Bools[name] = value;
         }
 
-        public bool GetBool(string name)
-        {
-            bool value;
-            return m_Bools != null && m_Bools.TryGetValue(name, out value) && value;
-        }
-
         public void SetTrigger(string name)
         {
             SetBool(name, true);
         }
 
-        public void ResetTrigger(string name)
-        {
-            SetBool(name, false);
-        }
-
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
             m_State = stateName ?? string.Empty;
-            m_StateTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
-            isMatchingTarget = false;
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            return new AnimatorStateInfo(m_State, m_StateTime);
+            return new AnimatorStateInfo(m_State);
         }
 
         public void MatchTarget(Vector3 matchPosition, Quaternion matchRotation, AvatarTarget targetBodyPart,
             MatchTargetWeightMask weightMask, float startNormalizedTime, float targetNormalizedTime = 1f)
         {
-            isMatchingTarget = true;
         }
     }
 
     /// <summary>The legacy animation component: plays its clip for clip.length seconds of the engine clock.</summary>
     public class Animation : Behaviour
     {
-        private bool m_Playing;
-        private float m_StartClock;
-
         public AnimationClip clip { get; set; }
-
-        public bool isPlaying
-        {
-            get { return m_Playing && clip != null && Time.time - m_StartClock < clip.length; }
-        }
 
         public bool Play()
         {
             if (clip == null)
                 return false;
-            m_Playing = true;
-            m_StartClock = Time.time;
             return true;
-        }
-
-        public void Stop()
-        {
-            m_Playing = false;
         }
     }
 
@@ -196,8 +143,6 @@ namespace UnityEngine
         {
             this.keys = keys;
         }
-
-        public AnimationCurve() { }
 
         public Keyframe[] keys
         {

@@ -10,14 +10,6 @@ namespace UnityEngine
         private readonly byte[] m_Bytes;
         private string m_Text;
 
-        public TextAsset() : this(string.Empty) { }
-
-        public TextAsset(string text)
-        {
-            m_Text = text ?? string.Empty;
-            m_Bytes = Encoding.UTF8.GetBytes(m_Text);
-        }
-
         internal TextAsset(byte[] bytes)
         {
             m_Bytes = bytes ?? new byte[0];
@@ -36,8 +28,6 @@ namespace UnityEngine
                 return m_Text;
             }
         }
-
-        public byte[] bytes { get { return (byte[])m_Bytes.Clone(); } }
 
         public override string ToString() { return text; }
     }
@@ -64,10 +54,7 @@ namespace UnityEngine
     /// <summary>A rectangle of a texture.</summary>
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
 
         private Sprite() { }
 
@@ -75,27 +62,22 @@ namespace UnityEngine
         {
             if (texture == null)
                 return null;
-            // Unity's pivot argument is relative (0..1); the sprite keeps it in pixels.
             return new Sprite
             {
-                texture = texture,
                 rect = rect,
-                pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-                pixelsPerUnit = pixelsPerUnit,
             };
         }
     }
 
     public enum AudioType
     {
-        UNKNOWN = 0, ACC = 1, AIFF = 2, MPEG = 13, OGGVORBIS = 14, WAV = 20,
+        UNKNOWN = 0, MPEG = 13,
     }
 
     /// <summary>A sound: its length is kept; nothing is heard.</summary>
     public sealed class AudioClip : Object
     {
         public int samples { get; private set; }
-        public int channels { get; private set; }
         public int frequency { get; private set; }
 
         /// <summary>Seconds: samples / frequency.</summary>
@@ -105,7 +87,7 @@ namespace UnityEngine
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+            return new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
         }
     }
 

@@ -21,19 +21,12 @@ namespace UnityEngine
         private static bool loaded;
 
         public static void SetInt(string key, int value) { Set(key, value); }
-        public static void SetFloat(string key, float value) { Set(key, value); }
         public static void SetString(string key, string value) { Set(key, value ?? string.Empty); }
 
         public static int GetInt(string key, int defaultValue = 0)
         {
             object value = Get(key);
             return value is int ? (int)value : defaultValue;
-        }
-
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            object value = Get(key);
-            return value is float ? (float)value : defaultValue;
         }
 
         public static string GetString(string key, string defaultValue = "")
@@ -45,24 +38,6 @@ namespace UnityEngine
         public static bool HasKey(string key)
         {
             return Get(key) != null;
-        }
-
-        public static void DeleteKey(string key)
-        {
-            lock (gate)
-            {
-                EnsureLoaded();
-                values.Remove(key);
-            }
-        }
-
-        public static void DeleteAll()
-        {
-            lock (gate)
-            {
-                EnsureLoaded();
-                values.Clear();
-            }
         }
 
         /// <summary>Writes every key to PlayerPrefs.json (nothing when no persistentDataPath is set).</summary>

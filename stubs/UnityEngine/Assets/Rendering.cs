@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
-        public bool enabled { get; set; } = true;
     }
 
     /// <summary>Keeps blend-shape weights by index.</summary>
@@ -110,23 +109,10 @@ namespace UnityEngine
     [Flags]
     public enum DrivenTransformProperties
     {
-        None = 0,
-        All = -1,
-        AnchoredPositionX = 2,
-        AnchoredPositionY = 4,
-        AnchoredPositionZ = 8,
-        Rotation = 16,
-        ScaleX = 32,
-        ScaleY = 64,
-        ScaleZ = 128,
         AnchorMinX = 256,
         AnchorMinY = 512,
         AnchorMaxX = 1024,
         AnchorMaxY = 2048,
-        SizeDeltaX = 4096,
-        SizeDeltaY = 8192,
-        PivotX = 16384,
-        PivotY = 32768,
     }
 
     /// <summary>Marks RectTransform properties as driven by a script (an editor aid in Unity; nothing to do here).</summary>

@@ -13,7 +13,6 @@ namespace UnityEngine
     /// </summary>
     public class WWW : CustomYieldInstruction, IDisposable
     {
-        private readonly string m_Url;
         private readonly string m_Path;
         private byte[] m_Bytes;
         private string m_Error;
@@ -24,7 +23,6 @@ namespace UnityEngine
 
         public WWW(string url)
         {
-            m_Url = url;
             const string scheme = "file://";
             if (url == null || !url.StartsWith(scheme, StringComparison.OrdinalIgnoreCase))
             {
@@ -55,7 +53,6 @@ namespace UnityEngine
             }
         }
 
-        public string url { get { return m_Url; } }
         public bool isDone { get { return true; } }
         public override bool keepWaiting { get { return !isDone; } }
 
@@ -63,7 +60,6 @@ namespace UnityEngine
         public string error { get { return m_Error; } }
 
         public byte[] bytes { get { return m_Bytes ?? new byte[0]; } }
-        public string text { get { return m_Bytes == null ? string.Empty : new TextAsset(m_Bytes).text; } }
 
         /// <summary>A Texture2D with the PNG's size (8x8 when the data isn't a PNG).</summary>
         public Texture2D texture
@@ -82,11 +78,6 @@ namespace UnityEngine
         public AudioClip GetAudioClip(bool threeD = true)
         {
             return GetAudioClip(threeD, false, AudioType.UNKNOWN);
-        }
-
-        public AudioClip GetAudioClip(bool threeD, bool stream)
-        {
-            return GetAudioClip(threeD, stream, AudioType.UNKNOWN);
         }
 
         public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType)
@@ -158,16 +149,6 @@ namespace UnityEngine
             return m_Entries.Keys.ToArray();
         }
 
-        public T LoadAsset<T>(string name) where T : Object
-        {
-            return (T)LoadAsset(name, typeof(T));
-        }
-
-        public Object LoadAsset(string name)
-        {
-            return LoadAsset(name, typeof(Object));
-        }
-
         /// <summary>By full entry path or file name (with or without extension), case-insensitive.</summary>
         public Object LoadAsset(string name, Type type)
         {
@@ -189,11 +170,6 @@ namespace UnityEngine
         public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object
         {
             return LoadAssetAsync(name, typeof(T));
-        }
-
-        public AssetBundleRequest LoadAssetAsync(string name)
-        {
-            return LoadAssetAsync(name, typeof(Object));
         }
 
         public AssetBundleRequest LoadAssetAsync(string name, Type type)

@@ -4,8 +4,7 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum RuntimePlatform { OSXEditor = 0, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork = 2 }
 
     public static class SleepTimeout
     {
@@ -17,9 +16,6 @@ namespace UnityEngine
     {
         public static string persistentDataPath => EngineHost.PersistentDataPath;
         public static NetworkReachability internetReachability => EngineHost.InternetReachability;
-        public static RuntimePlatform platform => RuntimePlatform.Android;
-        public static bool isEditor => false;
-        public static bool isPlaying => true;
         /// <summary>Frames per second of the virtual clock (Time.deltaTime = 1/targetFrameRate, 1/60 when &lt;= 0).</summary>
         public static int targetFrameRate { get => Engine.targetFrameRate; set => Engine.targetFrameRate = value; }
 
@@ -45,7 +41,6 @@ namespace UnityEngine
     {
         public static int width => EngineHost.ScreenWidth;
         public static int height => EngineHost.ScreenHeight;
-        public static float dpi => 320f;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
     }
 
@@ -53,13 +48,7 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime => Engine.StepSize * timeScale;
-        public static float unscaledDeltaTime => Engine.StepSize;
-        public static float fixedDeltaTime => Engine.StepSize;
         public static float time => (float)Engine.time;
-        public static float unscaledTime => (float)Engine.unscaledTime;
-        public static float realtimeSinceStartup => (float)Engine.unscaledTime;
-        public static float timeSinceLevelLoad => (float)(Engine.time - Engine.sceneStartTime);
-        public static int frameCount => Engine.frame;
         public static float timeScale { get; set; } = 1f;
     }
 
@@ -67,16 +56,10 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Write(Text(message));
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Write("Warning: " + Text(message));
-        public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Write("Error: " + Text(message));
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception exception) => Write("Exception: " + exception);
-        public static void LogException(Exception exception, Object context) => LogException(exception);
 
         static string Text(object message) => message == null ? "Null" : message.ToString();
         static void Write(string line) => EngineHost.Write(line);

@@ -44,6 +44,5 @@ namespace UnityEngine
         public float progress { get; protected internal set; }
         /// <summary>Scene loads only: while false, progress stops at 0.9 and the scene is not activated.</summary>
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
     }
 }

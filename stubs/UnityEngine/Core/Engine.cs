@@ -27,7 +27,7 @@ namespace UnityEngine
         static int buildDepth;                                    // > 0 while a scene is built: Awake/OnEnable wait
         static bool atEndOfFrame;
         internal static int frame, targetFrameRate = -1;
-        internal static double time, unscaledTime, sceneStartTime;
+        internal static double time, unscaledTime;
 
         internal static float StepSize => 1f / (targetFrameRate > 0 ? targetFrameRate : 60);
 
@@ -169,12 +169,6 @@ namespace UnityEngine
                 if (b.enableCalled && b.startCalled && !b.m_Destroyed) Call(b, name);
         }
 
-        internal static void ApplicationPause(bool paused)
-        {
-            foreach (Behaviour b in behaviours.ToArray())
-                if (b.enableCalled && !b.m_Destroyed) Call(b, "OnApplicationPause", paused);
-        }
-
         // ---- coroutines ----
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
@@ -262,15 +256,6 @@ namespace UnityEngine
         internal static void Invoke(MonoBehaviour owner, string method, float delay) =>
             timers.Add(new Timer { owner = owner, method = method, due = time + delay, frame = frame });
 
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
-        {
-            foreach (Timer t in timers)
-                if (ReferenceEquals(t.owner, owner) && (method == null || t.method == method)) t.done = true;
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method) =>
-            timers.Any(t => !t.done && ReferenceEquals(t.owner, owner) && (method == null || t.method == method));
-
         static void RunTimers()
         {
             foreach (Timer t in timers.ToArray())
@@ -347,7 +332,6 @@ namespace UnityEngine
         {
             foreach (GameObject go in objects.ToArray())
                 if ((object)go.transform.m_Parent == null && go.IsLive && !go.dontDestroyOnLoad) DestroyNow(go);
-            sceneStartTime = time;
             buildDepth++;
             try { build(); }
             finally { buildDepth--; }
@@ -391,7 +375,7 @@ namespace UnityEngine
             objects.Clear(); behaviours.Clear(); coroutines.Clear(); timers.Clear(); destroys.Clear();
             loads.Clear(); loadIndex.Clear(); scenes.Clear();
             while (mainThread.TryDequeue(out _)) { }
-            buildDepth = 0; frame = 0; time = unscaledTime = sceneStartTime = 0; targetFrameRate = -1;
+            buildDepth = 0; frame = 0; time = unscaledTime = 0; targetFrameRate = -1;
             Time.timeScale = 1f;
             Screen.sleepTimeout = SleepTimeout.SystemSetting;
             Input.Reset();

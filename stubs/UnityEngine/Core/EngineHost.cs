@@ -31,7 +31,6 @@ namespace UnityEngine
         public static int ScreenHeight { get; set; } = 1920;
         public static NetworkReachability InternetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
-        public static int FrameCount => Engine.frame;
         public static float Time => (float)Engine.time;
 
         /// <summary>Drops every object (scene, DontDestroyOnLoad, prefabs) without running hooks; clears scenes, timers,
@@ -71,9 +70,6 @@ namespace UnityEngine
         /// <summary>Thread-safe: the action runs at the start of the next frame.</summary>
         public static void RunOnMainThread(Action action) => Engine.mainThread.Enqueue(action);
 
-        /// <summary>Sends OnApplicationPause(paused) to every enabled behaviour.</summary>
-        public static void ApplicationPause(bool paused) => Engine.ApplicationPause(paused);
-
         /// <summary>The key is down (GetKey/GetKeyDown) during the next frame.</summary>
         public static void PressKey(KeyCode key) => Input.PressKey(key);
         public static void SetMouse(Vector3 position, bool held) => Input.SetMouse(position, held);
@@ -89,7 +85,7 @@ namespace UnityEngine
             Vector3 oldMouse = Input.mousePosition;
             Vector3 at = target.transform.position;
             Input.mousePosition = at;
-            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = at };
+            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
             try
             {
                 bool handled = Send<IPointerDownHandler>(target, h => h.OnPointerDown(data));

@@ -14,7 +14,6 @@ namespace UnityEngine
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, Type.EmptyTypes) { }
         /// <summary>A new object in the live scene; listing RectTransform makes it a UI object.</summary>
         public GameObject(string name, params Type[] components)
@@ -69,7 +68,7 @@ namespace UnityEngine
                 return transform;
             }
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                foreach (Type req in new[] { rc.m_Type0, rc.m_Type1 })
                     if (req != null && !req.IsAbstract && (object)GetComponent(req) == null) AddComponent(req);
             Engine.constructing = this;
             var c = (Component)Activator.CreateInstance(type, true);
@@ -99,7 +98,6 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.m_Destroyed && type.IsInstanceOfType(c));
         public T GetComponent<T>() => GetComponent(typeof(T)) is T c ? c : default;
-        public Component[] GetComponents(Type type) => components.Where(c => !c.m_Destroyed && type.IsInstanceOfType(c)).ToArray();
         public T[] GetComponents<T>() => components.Where(c => !c.m_Destroyed).OfType<T>().ToArray();
 
         /// <summary>This object and its descendants in hierarchy order; inactive ones (and below) only when asked.</summary>
@@ -114,17 +112,7 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
             Tree(includeInactive).SelectMany(go => go.GetComponents<T>()).ToArray();
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) =>
-            Tree(includeInactive).SelectMany(go => go.GetComponents(type)).ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) =>
-            GetComponentsInChildren(type, includeInactive).FirstOrDefault();
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; (object)t != null; t = t.m_Parent)
-                if (t.gameObject.activeInHierarchy && t.gameObject.GetComponent(typeof(T)) is T c) return c;
-            return default;
-        }
 
         /// <summary>The first active object of the live scene (DontDestroyOnLoad included) with that name.</summary>
         public static GameObject Find(string name) =>
@@ -133,7 +121,6 @@ namespace UnityEngine
         // ---- messages ----
 
         public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
         public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
         /// <summary>Calls the method (any access level, with or without the one argument) on every component that has it.</summary>
         public void SendMessage(string methodName, object value, SendMessageOptions options)

@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: Object (null rules, Instantiate, Destroy, DontDestroyOnLoad, FindObjectOfType).
+// Stand-in for Unity's engine: Object (null rules, Instantiate, Destroy, DontDestroyOnLoad).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -22,7 +22,6 @@ namespace UnityEngine
         public string name { get => GetName(); set => SetName(value); }
         internal virtual string GetName() => m_Name;
         internal virtual void SetName(string value) => m_Name = value;
-        public int GetInstanceID() => instanceId;
 
         public override string ToString() => name + " (" + GetType().FullName + ")";
         public override int GetHashCode() => instanceId;
@@ -49,46 +48,18 @@ namespace UnityEngine
 
         // ---- static API ----
 
-        public static Object Instantiate(Object original) => Copy(original, null, false);
         public static T Instantiate<T>(T original) where T : Object => (T)Copy(original, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Copy(original, parent, false);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
-            (T)Copy(original, parent, worldPositionStays);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            T copy = (T)Copy(original, null, false, true);
-            Transform t = (copy as GameObject)?.transform ?? (copy as Component)?.transform;
-            if ((object)t != null) { t.position = position; t.rotation = rotation; }
-            Engine.StartLife(copy);
-            return copy;
-        }
 
         /// <summary>Destroyed at the end of the frame in which t seconds of clock have passed.</summary>
         public static void Destroy(Object obj, float t = 0f) => Engine.Destroy(obj, t);
         public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => Engine.DestroyNow(obj);
 
         /// <summary>Keeps the object's root (and its whole tree) alive across scene loads.</summary>
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
             if ((object)go != null) go.transform.root.gameObject.dontDestroyOnLoad = true;
-        }
-
-        public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
-        public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
-        /// <summary>Active objects of the live scene (DontDestroyOnLoad included, prefabs not).</summary>
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            var found = new List<Object>();
-            foreach (GameObject go in Engine.objects.ToArray())
-            {
-                if (!go.IsLive || !go.activeInHierarchy) continue;
-                if (type.IsInstanceOfType(go)) found.Add(go);
-                found.AddRange(go.components.Where(c => !c.m_Destroyed && type.IsInstanceOfType(c)));
-            }
-            return found.ToArray();
         }
 
         // ---- Instantiate: deep copy of a GameObject tree ----

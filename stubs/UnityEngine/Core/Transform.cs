@@ -16,7 +16,6 @@ namespace UnityEngine
         public Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
         public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = value; }
         public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
-        public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => m_LocalRotation = Quaternion.Euler(value); }
 
         public Vector3 position
         {
@@ -36,7 +35,6 @@ namespace UnityEngine
             Vector3 inParent = m_LocalPosition + m_LocalRotation * Vector3.Scale(m_LocalScale, p);
             return (object)m_Parent == null ? inParent : m_Parent.TransformPoint(inParent);
         }
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 inParent = (object)m_Parent == null ? p : m_Parent.InverseTransformPoint(p);
@@ -47,13 +45,11 @@ namespace UnityEngine
 
         /// <summary>Rotates by the Euler angles (degrees) about the object's own axes.</summary>
         public void Rotate(float xAngle, float yAngle, float zAngle) => m_LocalRotation = m_LocalRotation * Quaternion.Euler(xAngle, yAngle, zAngle);
-        public void Rotate(Vector3 eulers) => Rotate(eulers.x, eulers.y, eulers.z);
 
         // ---- hierarchy ----
 
         public Transform parent { get => m_Parent; set => SetParent(value, true); }
         public Transform root { get { Transform t = this; while ((object)t.m_Parent != null) t = t.m_Parent; return t; } }
-        public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
         public bool IsChildOf(Transform p) { for (Transform t = this; (object)t != null; t = t.m_Parent) if (ReferenceEquals(t, p)) return true; return false; }
@@ -70,17 +66,6 @@ namespace UnityEngine
             return t;
         }
 
-        public int GetSiblingIndex() => (object)m_Parent == null ? 0 : m_Parent.children.IndexOf(this);
-        public void SetSiblingIndex(int index)
-        {
-            if ((object)m_Parent == null) return;
-            m_Parent.children.Remove(this);
-            m_Parent.children.Insert(Mathf.Clamp(index, 0, m_Parent.children.Count), this);
-        }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void SetParent(Transform parent) => SetParent(parent, true);
         /// <summary>worldPositionStays keeps the world position/rotation/scale, otherwise the local values stay.</summary>
         public void SetParent(Transform parent, bool worldPositionStays)
         {

@@ -15,11 +15,6 @@ namespace UnityEngine.EventSystems
         {
             return isActiveAndEnabled;
         }
-
-        public bool IsDestroyed()
-        {
-            return this == null;
-        }
     }
 
     public interface IEventSystemHandler { }
@@ -62,10 +57,7 @@ namespace UnityEngine.EventSystems
     {
         public BaseEventData(EventSystem eventSystem)
         {
-            this.eventSystem = eventSystem;
         }
-
-        public EventSystem eventSystem { get; private set; }
     }
 
     /// <summary>A pointer event: which button and where (the button is Left unless set).</summary>
@@ -75,15 +67,10 @@ namespace UnityEngine.EventSystems
         {
             Left = 0,
             Right = 1,
-            Middle = 2,
         }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        public PointerEventData() : base(null) { }
-
         public InputButton button { get; set; }
-        public Vector2 position { get; set; }
-        public Vector2 pressPosition { get; set; }
     }
 }

@@ -9,7 +9,6 @@ namespace UnityEngine.UI
     public struct UIVertex
     {
         public Vector3 position;
-        public Color color;
     }
 
     /// <summary>
@@ -21,11 +20,6 @@ namespace UnityEngine.UI
         private readonly List<UIVertex> m_Vertices = new List<UIVertex>();
 
         public int currentVertCount { get { return m_Vertices.Count; } }
-
-        public void Clear()
-        {
-            m_Vertices.Clear();
-        }
 
         public void AddVert(UIVertex v)
         {
@@ -54,19 +48,9 @@ namespace UnityEngine.UI
         }
     }
 
-    public interface IMeshModifier
-    {
-        void ModifyMesh(VertexHelper verts);
-    }
-
     /// <summary>An effect that changes the mesh of the Graphic on its object.</summary>
-    public abstract class BaseMeshEffect : UIBehaviour, IMeshModifier
+    public abstract class BaseMeshEffect : UIBehaviour
     {
-        protected Graphic graphic
-        {
-            get { return GetComponent<Graphic>(); }
-        }
-
         public abstract void ModifyMesh(VertexHelper vh);
     }
 }

@@ -12,15 +12,6 @@ namespace UnityEngine.UI
     {
         [SerializeField] private bool m_Interactable = true;
 
-        public bool interactable
-        {
-            get { return m_Interactable; }
-            set { m_Interactable = value; }
-        }
-
-        /// <summary>True between OnPointerDown and OnPointerUp of the left button.</summary>
-        protected bool isPointerDown { get; private set; }
-
         /// <summary>interactable, and no CanvasGroup above (up to one that ignores parent groups) says otherwise.</summary>
         public virtual bool IsInteractable()
         {
@@ -42,16 +33,10 @@ namespace UnityEngine.UI
 
         public virtual void OnPointerDown(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left)
-                return;
-            isPointerDown = true;
         }
 
         public virtual void OnPointerUp(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left)
-                return;
-            isPointerDown = false;
         }
     }
 
@@ -217,11 +202,6 @@ namespace UnityEngine.UI
         public bool AnyTogglesOn()
         {
             return Members().Any(t => t.isOn);
-        }
-
-        public IEnumerable<Toggle> ActiveToggles()
-        {
-            return Members().Where(t => t.isOn);
         }
 
         /// <summary>The registered toggles that still belong here and are active and enabled.</summary>
