@@ -7,8 +7,8 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
+using System.Reflection;
 using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
@@ -73,18 +73,6 @@ public class CatalogueTests : IClassFixture<CmsServer>, IDisposable
 
     static ContentDownloadController Downloads { get { return ContentDownloadController.Instance; } }
 
-    static void StepUntil(Func<bool> done, string what)
-    {
-        Stopwatch clock = Stopwatch.StartNew();
-        while (!done())
-        {
-            if (clock.Elapsed > TimeSpan.FromSeconds(10))
-                Assert.Fail("Gave up after 10 s waiting for " + what);
-            EngineHost.Step();
-            Thread.Sleep(2);
-        }
-    }
-
     static void SetBrushCount(int count)
     {
         PlayerPrefs.SetInt("BrushCount", count);
@@ -120,7 +108,7 @@ public class CatalogueTests : IClassFixture<CmsServer>, IDisposable
         Downloads.OnJSONCacheComplete += () => complete = true;
 
         Downloads.UpdateCache();
-        StepUntil(() => complete, "OnJSONCacheComplete");
+        TestWorld.StepUntil(() => complete, "OnJSONCacheComplete");
 
         Assert.False(Downloads.ConnectionError);
         Assert.True(Downloads.HasCache);
@@ -153,7 +141,7 @@ public class CatalogueTests : IClassFixture<CmsServer>, IDisposable
         Delegate loadingFinished = (Delegate)typeof(MenuController).GetField("OnLoadingFinished", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         Assert.NotNull(loadingFinished);
         loadingFinished.DynamicInvoke();
-        StepUntil(() => done, "OnAllDownloadsComplete");
+        TestWorld.StepUntil(() => done, "OnAllDownloadsComplete");
 
         Assert.Equal(new[] { "101||/1101/", "201||/1201.wav", "301||/2301.bundle", "401||/2401.bundle" }, File.ReadAllLines(DownloadedList));
         foreach (string layer in new[] { "Background.png", "Midground.png", "Foreground.png" })
@@ -171,7 +159,7 @@ public class CatalogueTests : IClassFixture<CmsServer>, IDisposable
         Assert.Equal(2, Downloads.CountMissingAssets());
         bool fetched = false;
         Downloads.DownloadMissingAsset(202, () => fetched = true);
-        StepUntil(() => fetched, "the download of item 202");
+        TestWorld.StepUntil(() => fetched, "the download of item 202");
         Assert.False(Downloads.IsMissingAsset(202));
         Assert.True(Downloads.IsMissingAsset(402));
         Assert.True(File.Exists(Path.Combine(data, "1202.wav")));
@@ -192,7 +180,7 @@ public class CatalogueTests : IClassFixture<CmsServer>, IDisposable
 
         Scenes.Start();
         string alert = reachable ? "Can't connect to: " + TextManager.GetTextForID(TextID.drabefen_brand_name) : TextManager.GetTextForID(TextID.global_alert_no_internet);
-        StepUntil(() => Stubs.AndroidDevice.Dialogs.Any(d => d.Contains(alert)), "the alert: " + alert);
+        TestWorld.StepUntil(() => Stubs.AndroidDevice.Dialogs.Any(d => d.Contains(alert)), "the alert: " + alert);
 
         // The alert comes in the same call that completes the cache.
         Assert.True(Downloads.HasCache);

@@ -410,9 +410,9 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
         Launch(cmsUrl: cms.Url);
         Dictionary<int, string> refs = null, values = null;
         CMSRequests.GetTextObjects(d => refs = d);
-        StepUntil(() => refs != null);
+        TestWorld.StepUntil(() => refs != null);
         CMSRequests.GetTextValues(d => values = d);
-        StepUntil(() => values != null);
+        TestWorld.StepUntil(() => values != null);
         Assert.Equal("greeting", refs[9999]);
         Assert.Equal("Ol&#225;", values[9999]);
         Assert.Equal("Olá", TextManager.GetTextForID(9999));

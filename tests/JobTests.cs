@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -40,19 +38,7 @@ public class JobTests
         if (run)
             EngineHost.RunSeconds(3);
         if (run && cmsUrl != null)
-            StepUntil(() => ContentDownloadController.Instance.HasCache);
-    }
-
-    /// <summary>Runs frames until done, for answers that come over the network in real time.</summary>
-    internal static void StepUntil(Func<bool> done)
-    {
-        Stopwatch clock = Stopwatch.StartNew();
-        while (!done())
-        {
-            Assert.True(clock.Elapsed.TotalSeconds < 10, "gave up waiting");
-            EngineHost.Step();
-            Thread.Sleep(1);
-        }
+            TestWorld.StepUntil(() => ContentDownloadController.Instance.HasCache);
     }
 
     internal static void Restart(string cmsUrl = null)

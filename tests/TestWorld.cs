@@ -1,8 +1,11 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Reflection.Emit;
+using System.Threading;
 using UnityEngine;
+using Xunit;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -12,14 +15,18 @@ using UnityEngine;
 /// </summary>
 public static class TestWorld
 {
-    public static string RepoRoot
+    public static string RepoRoot { get { return Program.RepoRoot; } }
+
+    /// <summary>Runs frames until done, for answers that come over the network in real time (10 s at most).</summary>
+    public static void StepUntil(Func<bool> done, string what = "the answer")
     {
-        get
+        Stopwatch clock = Stopwatch.StartNew();
+        while (!done())
         {
-            string dir = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "BrushTime.slnx")))
-                dir = Path.GetDirectoryName(dir);
-            return dir;
+            if (clock.Elapsed > TimeSpan.FromSeconds(10))
+                Assert.Fail("Gave up after 10 s waiting for " + what);
+            EngineHost.Step();
+            Thread.Sleep(1);
         }
     }
 
