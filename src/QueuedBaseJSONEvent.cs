@@ -6,20 +6,8 @@ using System.Collections.Generic;
 /// </summary>
 public class QueuedBaseJSONEvent : QueuedEvent
 {
-	private Action<List<BaseJSONObject>> callback;
-	private List<BaseJSONObject> data;
-
 	public QueuedBaseJSONEvent(Action<List<BaseJSONObject>> callback, List<BaseJSONObject> data)
+		: base(() => { if (callback != null) callback(data); })
 	{
-		this.callback = callback;
-		this.data = data;
-	}
-
-	public override void Invoke()
-	{
-		if (callback != null)
-		{
-			callback(data);
-		}
 	}
 }

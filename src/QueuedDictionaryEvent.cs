@@ -6,20 +6,8 @@ using System.Collections.Generic;
 /// </summary>
 public class QueuedDictionaryEvent : QueuedEvent
 {
-	private Action<Dictionary<int, string>> callback;
-	private Dictionary<int, string> data;
-
 	public QueuedDictionaryEvent(Action<Dictionary<int, string>> callback, Dictionary<int, string> data)
+		: base(() => { if (callback != null) callback(data); })
 	{
-		this.callback = callback;
-		this.data = data;
-	}
-
-	public override void Invoke()
-	{
-		if (callback != null)
-		{
-			callback(data);
-		}
 	}
 }

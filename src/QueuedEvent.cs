@@ -1,7 +1,19 @@
+using System;
+
 /// <summary>
 /// A call waiting in MainThreadEvents' queue.
 /// </summary>
 public abstract class QueuedEvent
 {
-	public abstract void Invoke();
+	private Action call;
+
+	protected QueuedEvent(Action call)
+	{
+		this.call = call;
+	}
+
+	public void Invoke()
+	{
+		call();
+	}
 }
