@@ -48,12 +48,12 @@ public static class Program
         if (string.IsNullOrEmpty(data))
             data = Path.Combine(Directory.GetCurrentDirectory(), "data");
         Directory.CreateDirectory(data);
-        EngineHost.PersistentDataPath = Path.GetFullPath(data);
+        EngineHost.DataFolder = Path.GetFullPath(data);
         EngineHost.ResourcesFolder = Path.Combine(RepoRoot, "src", "Resources");
         Stubs.AndroidDevice.DataFile = Path.Combine(RepoRoot, "stubs", "Device", "device.json");
         EngineHost.InternetReachability = CmsAnswers(Environment.GetEnvironmentVariable("BRUSHTIME_CMS_URL"))
             ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
-        Console.WriteLine("Brush Time: data in " + EngineHost.PersistentDataPath + ", network " + Application.internetReachability + ". Type help.");
+        Console.WriteLine("Brush Time: data in " + EngineHost.DataFolder + ", network " + Application.internetReachability + ". Type help.");
 
         var lines = new ConcurrentQueue<string>();
         bool inputEnded = false;

@@ -116,20 +116,13 @@ public class ContentController : MonoBehaviour {
 		{
 			Debug.Log("ContentController OnJSONCacheComplete");
 
-			//Deal with the fact this is potentially canceled when there are user added songs
-			if(ContentDownloadController.Instance.ConnectionError)
-			{
-				sortedTrackIDs.AddRange(GetAllUserAddedTracks());
-			}
-
-			sortedBackgroundIDs.AddRange(ContentDownloadController.Instance.GetIDsSortedByBrushCount(AssetCategory.Background));
-			sortedCharIDs.AddRange(ContentDownloadController.Instance.GetIDsSortedByBrushCount(AssetCategory.Character));
-			sortedTrackIDs.AddRange(ContentDownloadController.Instance.GetIDsSortedByBrushCount(AssetCategory.Track));
-			sortedDanceIDs.AddRange(ContentDownloadController.Instance.GetIDsSortedByBrushCount(AssetCategory.Dance));
-
-			// This runs on every completion, so user-added track IDs are appended after the
-			// downloaded ones.
-			sortedTrackIDs.AddRange(GetAllUserAddedTracks());
+			// This runs on every completion, online or not: only IDs not yet listed are appended, so
+			// each ID stands once, and user-added track IDs come after the downloaded ones.
+			sortedBackgroundIDs.AddRange(ContentDownloadController.Instance.GetIDsSortedByBrushCount(AssetCategory.Background).Except(sortedBackgroundIDs));
+			sortedCharIDs.AddRange(ContentDownloadController.Instance.GetIDsSortedByBrushCount(AssetCategory.Character).Except(sortedCharIDs));
+			sortedTrackIDs.AddRange(ContentDownloadController.Instance.GetIDsSortedByBrushCount(AssetCategory.Track).Except(sortedTrackIDs));
+			sortedDanceIDs.AddRange(ContentDownloadController.Instance.GetIDsSortedByBrushCount(AssetCategory.Dance).Except(sortedDanceIDs));
+			sortedTrackIDs.AddRange(GetAllUserAddedTracks().Except(sortedTrackIDs));
 
 			// With a fresh catalogue, every unlocked item that is missing is fetched.
 			if(!ContentDownloadController.Instance.ConnectionError)

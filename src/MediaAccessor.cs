@@ -30,13 +30,31 @@ public class MediaAccessor
 		}
 	}
 
-	public void ShowMediaPicker() { Call("ShowMediaPicker"); }
+	public void ShowMediaPicker()
+	{
+		Call("ShowMediaPicker");
+	}
 
 	// The device's own player, for songs picked from the device.
-	public void PlayBuiltIn(string path) { Call("PlayBuiltIn", path); }
-	public void PauseBuiltIn() { Call("PauseBuiltIn"); }
-	public void ResumeBuiltIn() { Call("ResumeBuiltIn"); }
-	public void StopBuiltIn() { Call("StopBuiltIn"); }
+	public void PlayBuiltIn(string path)
+	{
+		Call("PlayBuiltIn", path);
+	}
+
+	public void PauseBuiltIn()
+	{
+		Call("PauseBuiltIn");
+	}
+
+	public void ResumeBuiltIn()
+	{
+		Call("ResumeBuiltIn");
+	}
+
+	public void StopBuiltIn()
+	{
+		Call("StopBuiltIn");
+	}
 
 	/// <summary>
 	/// Fades the device player from full volume to silence over FADE_TIME seconds, stops it and
@@ -56,27 +74,92 @@ public class MediaAccessor
 	}
 
 	// The streaming account.
-	public void AuthenticateSpotify() { Call("AuthenticateSpotify"); }
-	public void LogoutSpotify() { Call("LogoutSpotify"); }
-	public string GetLoggedInAccount() { return activity != null ? activity.Call<string>("GetLoggedInAccount") ?? string.Empty : string.Empty; }
-	public bool IsPremium() { return activity != null && activity.Call<bool>("IsPremium"); }
+	public void AuthenticateSpotify()
+	{
+		Call("AuthenticateSpotify");
+	}
+
+	public void LogoutSpotify()
+	{
+		Call("LogoutSpotify");
+	}
+
+	public string GetLoggedInAccount()
+	{
+		return activity != null ? activity.Call<string>("GetLoggedInAccount") ?? string.Empty : string.Empty;
+	}
+
+	public bool IsPremium()
+	{
+		return activity != null && activity.Call<bool>("IsPremium");
+	}
 
 	// Pages of the account's lists: the first call gives page one, each "More" the next page.
-	public void GetPlayLists() { Call("GetPlayLists"); }
-	public void GetMorePlayLists() { Call("GetMorePlayLists"); }
-	public void GetTracksForPlaylist(string id) { Call("GetTracksForPlaylist", id); }
-	public void GetMoreTracksForPlaylist() { Call("GetMoreTracksForPlaylist"); }
-	public void GetSavedTracks() { Call("GetSavedTracks"); }
-	public void GetMoreSavedTracks() { Call("GetMoreSavedTracks"); }
-	public void GetResultsForSearch(string query) { Call("GetResultsForSearch", query); }
-	public void GetMoreResultsForSearch() { Call("GetMoreResultsForSearch"); }
+	public void GetPlayLists()
+	{
+		Call("GetPlayLists");
+	}
+
+	public void GetMorePlayLists()
+	{
+		Call("GetMorePlayLists");
+	}
+
+	public void GetTracksForPlaylist(string id)
+	{
+		Call("GetTracksForPlaylist", id);
+	}
+
+	public void GetMoreTracksForPlaylist()
+	{
+		Call("GetMoreTracksForPlaylist");
+	}
+
+	public void GetSavedTracks()
+	{
+		Call("GetSavedTracks");
+	}
+
+	public void GetMoreSavedTracks()
+	{
+		Call("GetMoreSavedTracks");
+	}
+
+	public void GetResultsForSearch(string query)
+	{
+		Call("GetResultsForSearch", query);
+	}
+
+	public void GetMoreResultsForSearch()
+	{
+		Call("GetMoreResultsForSearch");
+	}
 
 	// The streaming player.
-	public void PlaySpotifyTrack(string uri) { Call("PlaySpotifyTrack", uri); }
-	public void PauseSpotify() { Call("PauseSpotify"); }
-	public void ResumeSpotify() { Call("ResumeSpotify"); }
-	public void StopSpotify() { Call("StopSpotify"); }
-	public void FadeOutSpotify() { Call("FadeOutSpotify"); }
+	public void PlaySpotifyTrack(string uri)
+	{
+		Call("PlaySpotifyTrack", uri);
+	}
+
+	public void PauseSpotify()
+	{
+		Call("PauseSpotify");
+	}
+
+	public void ResumeSpotify()
+	{
+		Call("ResumeSpotify");
+	}
+
+	public void StopSpotify()
+	{
+		Call("StopSpotify");
+	}
+
+	public void FadeOutSpotify()
+	{
+		Call("FadeOutSpotify");
+	}
 
 	private void Call(string method, params object[] args)
 	{

@@ -32,19 +32,87 @@ public class SpotifyCallbacks : MonoBehaviour
 	void LoginSucceeded(string accountName)
 	{
 		// The name first, so the account is stored before the menus react to the login.
-		if (OnLoginSuccessfullWithUsername != null) OnLoginSuccessfullWithUsername(accountName);
-		if (OnLoginSuccessfull != null) OnLoginSuccessfull();
+		if (OnLoginSuccessfullWithUsername != null)
+		{
+			OnLoginSuccessfullWithUsername(accountName);
+		}
+		if (OnLoginSuccessfull != null)
+		{
+			OnLoginSuccessfull();
+		}
 	}
 
-	void LoginFailed(string message) { if (OnLoginFailed != null) OnLoginFailed(); }
-	void LoginCancelled(string message) { if (OnLoginCancelled != null) OnLoginCancelled(); }
-	void LoggedOut(string message) { if (OnLogout != null) OnLogout(message); }
-	void ReceivedPlaylists(string json) { if (PlaylistsRecieved != null) PlaylistsRecieved(ParseItems(json)); }
-	void ReceivedTracks(string json) { if (TracksRecieved != null) TracksRecieved(ParseItems(json)); }
-	void ReachedEndOfPlaylists(string message) { if (OnReachedEndOfPlaylists != null) OnReachedEndOfPlaylists(); }
-	void ReachedEndOfPlaylistTracks(string message) { if (OnReachedEndOfPlaylistTracks != null) OnReachedEndOfPlaylistTracks(); }
-	void ReachedEndOfSearchTracks(string message) { if (OnReachedEndOfSearchTracks != null) OnReachedEndOfSearchTracks(); }
-	void ReachedEndOfSavedTracks(string message) { if (OnReachedEndOfSavedTracks != null) OnReachedEndOfSavedTracks(); }
+	void LoginFailed(string message)
+	{
+		if (OnLoginFailed != null)
+		{
+			OnLoginFailed();
+		}
+	}
+
+	void LoginCancelled(string message)
+	{
+		if (OnLoginCancelled != null)
+		{
+			OnLoginCancelled();
+		}
+	}
+
+	void LoggedOut(string message)
+	{
+		if (OnLogout != null)
+		{
+			OnLogout(message);
+		}
+	}
+
+	void ReceivedPlaylists(string json)
+	{
+		if (PlaylistsRecieved != null)
+		{
+			PlaylistsRecieved(ParseItems(json));
+		}
+	}
+
+	void ReceivedTracks(string json)
+	{
+		if (TracksRecieved != null)
+		{
+			TracksRecieved(ParseItems(json));
+		}
+	}
+
+	void ReachedEndOfPlaylists(string message)
+	{
+		if (OnReachedEndOfPlaylists != null)
+		{
+			OnReachedEndOfPlaylists();
+		}
+	}
+
+	void ReachedEndOfPlaylistTracks(string message)
+	{
+		if (OnReachedEndOfPlaylistTracks != null)
+		{
+			OnReachedEndOfPlaylistTracks();
+		}
+	}
+
+	void ReachedEndOfSearchTracks(string message)
+	{
+		if (OnReachedEndOfSearchTracks != null)
+		{
+			OnReachedEndOfSearchTracks();
+		}
+	}
+
+	void ReachedEndOfSavedTracks(string message)
+	{
+		if (OnReachedEndOfSavedTracks != null)
+		{
+			OnReachedEndOfSavedTracks();
+		}
+	}
 
 	void PickedSongFromDevice(string json)
 	{

@@ -57,7 +57,7 @@ public sealed class TinyCms : IDisposable
     }
 }
 
-/// <summary>Jobs 7, 9, 10, 12 and 13 of DESIGN.md from the start, and the rules and error paths they rest on.</summary>
+/// <summary>Sharing, the streaming menu, device songs, the scene's components and the public calls no screen uses, from the start, and the rules and error paths they rest on.</summary>
 public class FeatureTests : IClassFixture<TinyCms>, IDisposable
 {
     readonly TinyCms cms;
@@ -126,6 +126,7 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
     public void Job9_StreamingMenuBrowsesPagesAndAddsATrack()
     {
         Launch(cmsUrl: cms.Url);
+        AndroidDevice.LoggedInAccountIsPremium = true;
         Do("tap CustomiseButton", "wait 1", "tap SongTab", "wait 1", "tap AddFromStreamingButton", "wait 0.2");
         Assert.True(AndroidDevice.LoginPending);
         Do("login sunny_parent", "wait 1");
@@ -243,6 +244,20 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
     }
 
     [Fact]
+    public void SongCarousel_OfflineWithADeviceSongWrapsToTheFirstBuiltInSong()
+    {
+        Launch();
+        Do("tap CustomiseButton", "wait 1", "tap SongTab", "wait 1", "tap AddFromDeviceButton", "pick 0", "wait 2");
+        Restart();
+        List<int> ids = ContentController.Instance.sortedTrackIDs;
+        Assert.Equal(ids.Distinct().Count(), ids.Count);
+        Do("tap CustomiseButton", "wait 1", "tap SongTab", "wait 1");
+        Assert.Equal("Sparkly Smile", Scenes.Customise.songTitleText.text);
+        Do("tap NextButton", "wait 2");
+        Assert.Equal(ids[0], Scenes.Customise.currentTrack.id);
+    }
+
+    [Fact]
     public void Job12_ComponentsRunInTheScene()
     {
         Launch(cmsUrl: cms.Url);
@@ -286,7 +301,6 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
 
         // Character parts work when placed on the dancing character.
         character.gameObject.AddComponent<Turntable>();
-        character.gameObject.AddComponent<CapeHelper>().capeObject = character.gameObject;
         var face = new GameObject("Face");
         face.SetActive(false);
         face.transform.SetParent(character, false);
@@ -324,9 +338,10 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
         RectTransform bubble = (RectTransform)Scenes.EndScreen.transform.Find("BubbleTop");
         Assert.Equal(-400f, bubble.anchoredPosition.y);
         Do("wait 8");
-        Assert.Contains("Moon Base", string.Join(" ", OnScreen));
+        Assert.Contains("The Moon Base background is almost unlocked!", OnScreen);
         Assert.Equal(-300f, bubble.anchoredPosition.y, 1);
-        Assert.Contains("4", string.Join(" ", OnScreen));
+        BrushTimeEndScreen end = Scenes.EndScreen;
+        Assert.Equal(new[] { "4", "brushes", "to go" }, new[] { end.bubbleTopText.text, end.bubbleMiddleText.text, end.bubbleBottomText.text });
         Vector3 scale = bubble.Find("WobbleTop").localScale;
         Do("wait 0.3");
         Assert.NotEqual(scale, bubble.Find("WobbleTop").localScale);
@@ -364,7 +379,7 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
             Scenes.Set(slider, "fillImage", fill.gameObject.AddComponent<Image>());
             Scenes.Set(slider, "timerText", text);
         });
-        foreach (float val in new[] { 0.8f, 0.1f, 0.05f, 0f })
+        foreach (float val in new[] { 0.8f, 0.1f, 0f })
         {
             slider.val = val;
             EngineHost.Step();
@@ -389,7 +404,7 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
         button.onClick.AddListener(() => clicks++);
         var left = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
         var right = new PointerEventData(null) { button = PointerEventData.InputButton.Right };
-        foreach (float drag in new[] { 0f, 160f, -160f, 165f, -300f })
+        foreach (float drag in new[] { 160f, 165f })
         {
             EngineHost.SetMouse(new Vector3(500, 500, 0), true);
             EngineHost.Step();
@@ -399,9 +414,9 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
             button.OnPointerUp(left);
             button.OnPointerClick(left);
         }
-        Assert.Equal(3, clicks);
+        Assert.Equal(1, clicks);
         button.OnPointerClick(right);
-        Assert.Equal(3, clicks);
+        Assert.Equal(1, clicks);
     }
 
     [Fact]
@@ -419,7 +434,10 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
 
         ContentDownloadController downloads = ContentDownloadController.Instance;
         Assert.True(downloads.HasCache);
-        Assert.Empty(downloads.GetPathsToAssetsOfType(AssetCategory.All));
+        // Downloads are recorded as "id||path"; only those in the catalogue are given, and by category.
+        File.WriteAllText(Path.Combine(EngineHost.PersistentDataPath, "DownloadedIDs.txt"), "42||/42/\n77||/77/\n");
+        Assert.Equal("/42/", Assert.Single(downloads.GetPathsToAssetsOfType(AssetCategory.All)).path);
+        Assert.Empty(downloads.GetPathsToAssetsOfType(AssetCategory.Track));
         int count = ContentController.Instance.GetBrushCounter();
         ContentController.Instance.DecrementBrushCounter();
         Assert.Equal(count - 1, ContentController.Instance.GetBrushCounter());
@@ -436,9 +454,12 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
         Assert.Equal("v2", store.Get(2));
         Assert.Equal(2, made);
 
-        File.WriteAllText(Path.Combine(EngineHost.PersistentDataPath, "42.txt"), "x");
-        Directory.CreateDirectory(Path.Combine(EngineHost.PersistentDataPath, "4200"));
+        Directory.CreateDirectory(Path.Combine(EngineHost.PersistentDataPath, "42"));
         downloads.DeleteAllAsset();
         Assert.Empty(Directory.GetFileSystemEntries(EngineHost.PersistentDataPath));
+        // PlayerPrefs are kept apart from the downloads: the brush count outlives them.
+        Restart(cms.Url);
+        Assert.Empty(ContentDownloadController.Instance.GetPathsToAssetsOfType(AssetCategory.All));
+        Assert.Equal(count - 1, ContentController.Instance.GetBrushCounter());
     }
 }

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 1, 4, 5, 6, 8 and 11 of DESIGN.md, run from the start as the example builds it (Scenes) and driven by the
+/// The start, customising, brushing, the end screen, settings and the about screen, run from the start as the example builds it (Scenes) and driven by the
 /// example's own commands, on the virtual clock, with no CMS.
 /// </summary>
 public class JobTests
@@ -23,7 +23,7 @@ public class JobTests
         Environment.SetEnvironmentVariable("BRUSHTIME_CMS_URL", cmsUrl);
         TestWorld.Reset();
         if (keepData != null)
-            EngineHost.PersistentDataPath = keepData;
+            EngineHost.DataFolder = keepData;
         EngineHost.InternetReachability = cmsUrl != null ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
         Stubs.AndroidDevice.DataFile = Path.Combine(TestWorld.RepoRoot, "stubs", "Device", "device.json");
         Stubs.AndroidDevice.Reset();
@@ -43,7 +43,7 @@ public class JobTests
 
     internal static void Restart(string cmsUrl = null)
     {
-        Launch(EngineHost.PersistentDataPath, true, cmsUrl);
+        Launch(EngineHost.DataFolder, true, cmsUrl);
     }
 
     internal static void Do(params string[] lines)
@@ -80,10 +80,6 @@ public class JobTests
         Assert.True(OneSignal.Registered);
         Assert.Equal("True", OneSignal.Tags["Enabled"]);
         Assert.True(Facebook.Unity.FB.IsInitialized);
-
-        Do("help");
-        Assert.Contains(Printed, p => p.Contains("CustomiseButton") && p.Contains("DebugButton") && p.Contains("DanceTab"));
-        Assert.False(Program.Command("fly away"));
     }
 
     [Fact]

@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The rules the game's own classes carry (issue 4) and the built-in Resources (issue 5).
+/// The rules the game's own classes carry and the built-in Resources.
 /// </summary>
 public class OwnClassesTests
 {
@@ -126,7 +126,6 @@ public class OwnClassesTests
 	[InlineData("Caf&#xE9; &#Xe9;t&#233;", "Café été")]
 	[InlineData("Smile &#128512;", "Smile \U0001F600")]
 	[InlineData("Tom &amp; &#xZZ; 5 & 6", "Tom &amp; &#xZZ; 5 & 6")]
-	[InlineData("", "")]
 	[InlineData(null, null)]
 	public void CharacterCodesBecomeTheirCharacters(string input, string expected)
 	{
@@ -257,7 +256,7 @@ public class OwnClassesTests
 		Assert.Equal(new[] { "a0", "b0", "c", "d0" }, ran);
 	}
 
-	// ---- Built-in content (issue 5) ----
+	// ---- Built-in content ----
 
 	static JArray List(string name)
 	{

@@ -37,9 +37,11 @@ public static class TestWorld
         ResetStatics(typeof(EngineHost).Assembly, "UnityEngine");
         string data = Path.Combine(Path.GetTempPath(), "brushtime-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(data);
-        EngineHost.PersistentDataPath = data;
+        EngineHost.DataFolder = data;
+        // PlayerPrefs are read again from the new folder, as at start-up.
+        PlayerPrefs.HasKey("");
         EngineHost.ResourcesFolder = Path.Combine(RepoRoot, "src", "Resources");
-        return data;
+        return EngineHost.PersistentDataPath;
     }
 
     // Statics keep their start-up values: each field is cleared and the type's static initialiser runs again.

@@ -24,7 +24,6 @@ namespace Stubs
         static string dataFile;
         static DeviceData data;
         static List<string> dialogs = new List<string>();
-        static List<string> messages = new List<string>();
         static string pendingDialog;
         static bool pendingIsQuestion;
         static bool pickerOpen;
@@ -59,14 +58,14 @@ namespace Stubs
         /// <summary>The dialog waiting for an answer, as text, or null.</summary>
         public static string PendingDialog { get { return pendingDialog; } }
 
-        /// <summary>Every message sent to the game, as "Object.Method(arg)".</summary>
-        public static List<string> Messages { get { return messages ?? (messages = new List<string>()); } }
-
         /// <summary>What the device player or the streaming player was last asked to play (path or uri).</summary>
         public static string Played { get { return played; } }
 
         /// <summary>The device player: "playing", "paused" or "stopped".</summary>
         public static string PlayerState { get { return playerState ?? "stopped"; } }
+
+        /// <summary>Every account answers "not premium"; only a test's own call sets this to make the logged-in account premium.</summary>
+        public static bool LoggedInAccountIsPremium;
 
         /// <summary>The streaming account logged in, "" when none.</summary>
         public static string LoggedInAccount { get { return loggedInAccount ?? ""; } }
@@ -77,12 +76,11 @@ namespace Stubs
         /// <summary>Whether the streaming service's login screen is showing.</summary>
         public static bool LoginPending { get { return loginPending; } }
 
-        /// <summary>Clears all state (dialogs, messages, login, player, paging); the data file is read again on next use.</summary>
+        /// <summary>Clears all state (dialogs, login, player, paging); the data file is read again on next use.</summary>
         public static void Reset()
         {
             data = null;
             dialogs = new List<string>();
-            messages = new List<string>();
             pendingDialog = null;
             pendingIsQuestion = false;
             pickerOpen = false;
@@ -174,7 +172,7 @@ namespace Stubs
                 return false;
             }
             loggedInAccount = account.name;
-            Debug.Log("[device] streaming login: " + account.name + (account.premium ? " (premium)" : " (not premium)"));
+            Debug.Log("[device] streaming login: " + account.name + (LoggedInAccountIsPremium ? " (premium)" : " (not premium)"));
             Send(SpotifyObject, "LoginSucceeded", account.name);
             return true;
         }
@@ -264,10 +262,7 @@ namespace Stubs
                 case "GetLoggedInAccount":
                     return LoggedInAccount;
                 case "IsPremium":
-                    {
-                        DeviceAccount account = CurrentAccount();
-                        return account != null && account.premium;
-                    }
+                    return CurrentAccount() != null && LoggedInAccountIsPremium;
                 case "GetPlayLists":
                     playlistsPage = 0;
                     SendPlaylistsPage(true);
@@ -301,7 +296,7 @@ namespace Stubs
                 case "PlaySpotifyTrack":
                     played = Arg(args, 0);
                     streamingState = "playing";
-                    if (CurrentAccount() == null || !CurrentAccount().premium)
+                    if (CurrentAccount() == null || !LoggedInAccountIsPremium)
                         Debug.LogWarning("[device] streaming: playing without a premium login");
                     Debug.Log("[device] streaming: play " + played);
                     return null;
@@ -337,7 +332,7 @@ namespace Stubs
             pendingDialog = text;
             pendingIsQuestion = question;
             Dialogs.Add(text);
-            Show("[device] dialog: " + text);
+            Debug.Log("[device] dialog: " + text);
         }
 
         static void CloseDialog(string how)
@@ -354,7 +349,7 @@ namespace Stubs
             List<string> lines = new List<string>();
             for (int i = 0; i < songs.Count; i++)
                 lines.Add("  " + i + ": " + songs[i].artist + " - " + songs[i].songName + " (" + songs[i].path + ")");
-            Show("[device] media picker, " + songs.Count + " songs on the device:" + (lines.Count > 0 ? Environment.NewLine + string.Join(Environment.NewLine, lines) : ""));
+            Debug.Log("[device] media picker, " + songs.Count + " songs on the device:" + (lines.Count > 0 ? Environment.NewLine + string.Join(Environment.NewLine, lines) : ""));
         }
 
         static void AuthenticateSpotify()
@@ -363,7 +358,7 @@ namespace Stubs
             List<string> names = new List<string>();
             foreach (DeviceAccount a in Data.accounts)
                 names.Add(a.name);
-            Show("[device] streaming service login screen; accounts: " + string.Join(", ", names));
+            Debug.Log("[device] streaming service login screen; accounts: " + string.Join(", ", names));
         }
 
         static DeviceAccount FindAccount(string name)
@@ -491,18 +486,9 @@ namespace Stubs
             return JsonSerializer.Serialize(value, new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
         }
 
-        // What the device's screen shows: logged, and on the console even when the engine's log is kept off it.
-        static void Show(string text)
-        {
-            Debug.Log(text);
-            if (!EngineHost.LogToConsole)
-                Console.WriteLine(text);
-        }
-
         // As Android's UnitySendMessage: delivered on the main loop to the active object of that name.
         static void Send(string objectName, string method, string arg)
         {
-            Messages.Add(objectName + "." + method + "(" + arg + ")");
             EngineHost.RunOnMainThread(() =>
             {
                 GameObject go = GameObject.Find(objectName);
@@ -600,7 +586,6 @@ namespace Stubs
         class DeviceAccount
         {
             public string name;
-            public bool premium;
             public List<DevicePlaylist> playlists;
             public List<DeviceTrack> savedTracks;
         }

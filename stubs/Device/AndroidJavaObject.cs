@@ -4,7 +4,7 @@ using Stubs;
 
 namespace UnityEngine
 {
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaObject
     {
         readonly string className;
 
@@ -31,10 +31,6 @@ namespace UnityEngine
         public FieldType GetStatic<FieldType>(string fieldName)
         {
             return As<FieldType>(AndroidDevice.GetStatic(className, fieldName));
-        }
-
-        public void Dispose()
-        {
         }
 
         static T As<T>(object value)

@@ -40,14 +40,6 @@ namespace Facebook.Unity
         /// <summary>Host side: how many shares the game asked for.</summary>
         public static int ShareCount { get { return shareCount; } }
 
-        /// <summary>Host side: forgets the init and the shares.</summary>
-        public static void Reset()
-        {
-            initialized = false;
-            lastShare = null;
-            shareCount = 0;
-        }
-
         public static void Init(InitDelegate onInitComplete)
         {
             Debug.Log("[facebook] Init");

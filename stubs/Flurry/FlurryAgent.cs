@@ -7,7 +7,6 @@ public class FlurryAgent
     // Non-readonly: tests reset statics by reflection.
     static FlurryAgent instance;
     static List<string> events = new List<string>();
-    static List<Dictionary<string, string>> eventParameters = new List<Dictionary<string, string>>();
 
     public static FlurryAgent Instance
     {
@@ -30,27 +29,8 @@ public class FlurryAgent
         }
     }
 
-    /// <summary>Host side: the parameters of each logged event (same index as Events; empty when none).</summary>
-    public static List<Dictionary<string, string>> EventParameters
-    {
-        get
-        {
-            if (eventParameters == null)
-                eventParameters = new List<Dictionary<string, string>>();
-            return eventParameters;
-        }
-    }
-
     /// <summary>Host side: whether a session is running.</summary>
     public bool SessionActive { get; private set; }
-
-    /// <summary>Host side: forgets the agent, its sessions and the events.</summary>
-    public static void Reset()
-    {
-        instance = null;
-        events = new List<string>();
-        eventParameters = new List<Dictionary<string, string>>();
-    }
 
     public void setLogEnabled(bool enabled)
     {
@@ -85,7 +65,6 @@ public class FlurryAgent
     {
         Events.Add(eventName);
         Dictionary<string, string> copy = parameters == null ? new Dictionary<string, string>() : new Dictionary<string, string>(parameters);
-        EventParameters.Add(copy);
         List<string> pairs = new List<string>();
         foreach (KeyValuePair<string, string> p in copy)
             pairs.Add(p.Key + "=" + p.Value);

@@ -31,15 +31,6 @@ public static class OneSignal
         }
     }
 
-    /// <summary>Host side: clears the tags, handlers and ids.</summary>
-    public static void Reset()
-    {
-        tags = new Dictionary<string, string>();
-        idsAvailableDelegate = null;
-        registered = false;
-        playerId = null;
-    }
-
     public static void Init(string appId, string googleProjectNumber, NotificationReceived inNotificationDelegate)
     {
         Debug.Log("[push] Init app " + appId + " project " + googleProjectNumber);

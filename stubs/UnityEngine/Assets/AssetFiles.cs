@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: turns asset files (text, PNG, WAV, placeholder .prefab / .anim) into engine objects.
+// Stand-in for Unity's engine: turns asset files (JSON, PNG, WAV, placeholder .prefab / .anim) into engine objects.
 using System;
 using System.Globalization;
 using System.IO;
@@ -8,17 +8,13 @@ using System.Text;
 namespace UnityEngine
 {
     /// <summary>
-    /// File kinds shared by Resources and AssetBundle: .json/.txt/.bytes (and Unity's other text kinds) as
-    /// TextAsset, .png as Sprite (or Texture2D), .wav as AudioClip, .prefab as a prefab GameObject (one
-    /// component type name per line), .anim as AnimationClip (optional length in seconds, default 1).
+    /// File kinds shared by Resources and AssetBundle (those the game's Resources and the CMS content hold):
+    /// .json as TextAsset, .png as Sprite (or Texture2D), .wav as AudioClip, .prefab as a prefab GameObject
+    /// (one component type name per line), .anim as AnimationClip (optional length in seconds, default 1).
     /// </summary>
     internal static class AssetFiles
     {
-        internal static readonly string[] TextExtensions =
-            { ".txt", ".json", ".bytes", ".csv", ".xml", ".html", ".htm", ".yaml", ".fnt" };
-
-        internal static readonly string[] Extensions =
-            { ".txt", ".json", ".bytes", ".csv", ".xml", ".html", ".htm", ".yaml", ".fnt", ".png", ".wav", ".prefab", ".anim" };
+        internal static readonly string[] Extensions = { ".json", ".png", ".wav", ".prefab", ".anim" };
 
         internal static bool IsKnown(string extension)
         {
@@ -31,7 +27,7 @@ namespace UnityEngine
             wanted = wanted ?? typeof(Object);
             string ext = extension.ToLowerInvariant();
             Type main = null;
-            if (Array.IndexOf(TextExtensions, ext) >= 0) main = typeof(TextAsset);
+            if (ext == ".json") main = typeof(TextAsset);
             else if (ext == ".png") main = typeof(Sprite);
             else if (ext == ".wav") main = typeof(AudioClip);
             else if (ext == ".prefab") main = typeof(GameObject);

@@ -1,15 +1,13 @@
-// Stand-in for Unity's engine: PlayerPrefs, kept in <persistentDataPath>/PlayerPrefs.json.
+// Stand-in for Unity's engine: PlayerPrefs, kept in <EngineHost.DataFolder>/PlayerPrefs.json.
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Text.Json;
-using System.Text.Json.Serialization;
 
 namespace UnityEngine
 {
     /// <summary>
-    /// Keys with an int, float or string value. Save writes them to PlayerPrefs.json under
-    /// EngineHost.PersistentDataPath; they are read back on first use and whenever that path changes
+    /// Keys with an int or string value. Save writes them to PlayerPrefs.json in EngineHost.DataFolder,
+    /// apart from persistentDataPath; they are read back on first use and whenever that folder changes
     /// (unsaved values are then dropped, as when the app is restarted).
     /// </summary>
     public static class PlayerPrefs
@@ -40,7 +38,7 @@ namespace UnityEngine
             return Get(key) != null;
         }
 
-        /// <summary>Writes every key to PlayerPrefs.json (nothing when no persistentDataPath is set).</summary>
+        /// <summary>Writes every key to PlayerPrefs.json (nothing when no data folder is set).</summary>
         public static void Save()
         {
             lock (gate)
@@ -49,22 +47,16 @@ namespace UnityEngine
                 if (string.IsNullOrEmpty(loadedFrom))
                     return;
                 var ints = new SortedDictionary<string, int>();
-                var floats = new SortedDictionary<string, float>();
                 var strings = new SortedDictionary<string, string>();
                 foreach (KeyValuePair<string, object> pair in values)
                 {
                     if (pair.Value is int) ints[pair.Key] = (int)pair.Value;
-                    else if (pair.Value is float) floats[pair.Key] = (float)pair.Value;
                     else strings[pair.Key] = (string)pair.Value;
                 }
-                var document = new Dictionary<string, object> { { "ints", ints }, { "floats", floats }, { "strings", strings } };
+                var document = new Dictionary<string, object> { { "ints", ints }, { "strings", strings } };
                 Directory.CreateDirectory(loadedFrom);
                 File.WriteAllText(Path.Combine(loadedFrom, FileName),
-                    JsonSerializer.Serialize(document, new JsonSerializerOptions
-                    {
-                        WriteIndented = true,
-                        NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals,
-                    }));
+                    JsonSerializer.Serialize(document, new JsonSerializerOptions { WriteIndented = true }));
             }
         }
 
@@ -89,7 +81,7 @@ namespace UnityEngine
 
         private static void EnsureLoaded()
         {
-            string path = EngineHost.PersistentDataPath;
+            string path = EngineHost.DataFolder;
             if (loaded && path == loadedFrom)
                 return;
             loaded = true;
@@ -108,10 +100,6 @@ namespace UnityEngine
                     JsonElement section;
                     if (root.TryGetProperty("ints", out section))
                         foreach (JsonProperty p in section.EnumerateObject()) values[p.Name] = p.Value.GetInt32();
-                    if (root.TryGetProperty("floats", out section))
-                        foreach (JsonProperty p in section.EnumerateObject()) values[p.Name] = p.Value.ValueKind == JsonValueKind.String
-                            ? float.Parse(p.Value.GetString(), CultureInfo.InvariantCulture)
-                            : p.Value.GetSingle();
                     if (root.TryGetProperty("strings", out section))
                         foreach (JsonProperty p in section.EnumerateObject()) values[p.Name] = p.Value.GetString() ?? string.Empty;
                 }

@@ -85,8 +85,8 @@ namespace UnityEngine
     {
     }
 
-    /// <summary>Alpha, interactable and blocksRaycasts for the UI below it.</summary>
-    public class CanvasGroup : Behaviour, ICanvasRaycastFilter
+    /// <summary>Alpha and blocksRaycasts for the UI below it.</summary>
+    public class CanvasGroup : Behaviour
     {
         private float m_Alpha = 1f;
 
@@ -96,14 +96,7 @@ namespace UnityEngine
             set { m_Alpha = Mathf.Clamp01(value); }
         }
 
-        public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
-
-        public bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera)
-        {
-            return blocksRaycasts;
-        }
     }
 
     [Flags]

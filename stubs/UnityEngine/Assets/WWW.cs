@@ -111,7 +111,6 @@ namespace UnityEngine
     public class AssetBundle : Object
     {
         private readonly Dictionary<string, byte[]> m_Entries = new Dictionary<string, byte[]>();
-        private readonly List<Object> m_Loaded = new List<Object>();
 
         private AssetBundle() { }
 
@@ -161,10 +160,7 @@ namespace UnityEngine
             if (key == null)
                 return null;
             Type resultType = AssetFiles.ResultType(Path.GetExtension(key), type);
-            Object asset = AssetFiles.Create(resultType, Path.GetFileNameWithoutExtension(key), m_Entries[key]);
-            if ((object)asset != null)
-                m_Loaded.Add(asset);
-            return asset;
+            return AssetFiles.Create(resultType, Path.GetFileNameWithoutExtension(key), m_Entries[key]);
         }
 
         public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object
@@ -177,16 +173,9 @@ namespace UnityEngine
             return new AssetBundleRequest(LoadAsset(name, type));
         }
 
-        /// <summary>Closes the bundle; with true, also destroys what was loaded from it.</summary>
+        /// <summary>Closes the bundle; what was loaded from it stays (the game only unloads with false).</summary>
         public void Unload(bool unloadAllLoadedObjects)
         {
-            if (unloadAllLoadedObjects)
-            {
-                foreach (Object asset in m_Loaded)
-                    if (asset != null)
-                        DestroyImmediate(asset);
-            }
-            m_Loaded.Clear();
             m_Entries.Clear();
         }
 

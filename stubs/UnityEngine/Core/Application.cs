@@ -47,12 +47,11 @@ namespace UnityEngine
     /// <summary>The virtual clock: one fixed step a frame.</summary>
     public static class Time
     {
-        public static float deltaTime => Engine.StepSize * timeScale;
+        public static float deltaTime => Engine.StepSize;
         public static float time => (float)Engine.time;
-        public static float timeScale { get; set; } = 1f;
     }
 
-    /// <summary>Writes to the console (unless EngineHost.LogToConsole is off) and raises EngineHost.Log.</summary>
+    /// <summary>Writes to the console and raises EngineHost.Log.</summary>
     public static class Debug
     {
         public static void Log(object message) => Write(Text(message));

@@ -376,7 +376,6 @@ namespace UnityEngine
             loads.Clear(); loadIndex.Clear(); scenes.Clear();
             while (mainThread.TryDequeue(out _)) { }
             buildDepth = 0; frame = 0; time = unscaledTime = 0; targetFrameRate = -1;
-            Time.timeScale = 1f;
             Screen.sleepTimeout = SleepTimeout.SystemSetting;
             Input.Reset();
         }

@@ -11,19 +11,17 @@ namespace UnityEngine
     /// <summary>What Unity's player does around the scripts; used by the example and the tests.</summary>
     public static class EngineHost
     {
-        static string persistentDataPath = Path.Combine(Path.GetTempPath(), "BrushTime", "persistent");
         static readonly object logGate = new object();
 
         /// <summary>Everything Debug.Log* prints also goes here.</summary>
         public static event Action<string> Log;
-        /// <summary>Whether Debug.Log* also writes to the console (default true).</summary>
-        public static bool LogToConsole { get; set; } = true;
 
-        /// <summary>Application.persistentDataPath (created when read).</summary>
+        /// <summary>The host's data folder: PlayerPrefs.json is kept in it, apart from persistentDataPath, as on a device.</summary>
+        public static string DataFolder { get; set; } = Path.Combine(Path.GetTempPath(), "BrushTime");
+        /// <summary>Application.persistentDataPath: the folder "persistent" in DataFolder (created when read).</summary>
         public static string PersistentDataPath
         {
-            get { Directory.CreateDirectory(persistentDataPath); return persistentDataPath; }
-            set => persistentDataPath = value;
+            get { string path = Path.Combine(DataFolder, "persistent"); Directory.CreateDirectory(path); return path; }
         }
         /// <summary>The folder Resources.Load reads.</summary>
         public static string ResourcesFolder { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -130,7 +128,7 @@ namespace UnityEngine
         {
             lock (logGate)
             {
-                if (LogToConsole) Console.WriteLine(line);
+                Console.WriteLine(line);
                 Log?.Invoke(line);
             }
         }

@@ -53,7 +53,6 @@ namespace UnityEngine
 
         /// <summary>Destroyed at the end of the frame in which t seconds of clock have passed.</summary>
         public static void Destroy(Object obj, float t = 0f) => Engine.Destroy(obj, t);
-        public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
 
         /// <summary>Keeps the object's root (and its whole tree) alive across scene loads.</summary>
         public static void DontDestroyOnLoad(Object target)

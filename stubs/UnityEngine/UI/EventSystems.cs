@@ -37,20 +37,6 @@ namespace UnityEngine.EventSystems
     public class EventSystem : UIBehaviour
     {
         public static EventSystem current { get; set; }
-
-        protected override void OnEnable()
-        {
-            base.OnEnable();
-            if (current == null)
-                current = this;
-        }
-
-        protected override void OnDisable()
-        {
-            if (current == this)
-                current = null;
-            base.OnDisable();
-        }
     }
 
     public class BaseEventData

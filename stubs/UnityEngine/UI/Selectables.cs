@@ -7,28 +7,14 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    /// <summary>A control that can be made non-interactable; CanvasGroups above it can also block interaction.</summary>
+    /// <summary>A control that can be made non-interactable.</summary>
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
     {
         [SerializeField] private bool m_Interactable = true;
 
-        /// <summary>interactable, and no CanvasGroup above (up to one that ignores parent groups) says otherwise.</summary>
         public virtual bool IsInteractable()
         {
-            if (!m_Interactable)
-                return false;
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                CanvasGroup group = t.GetComponent<CanvasGroup>();
-                if (group != null && group.enabled)
-                {
-                    if (!group.interactable)
-                        return false;
-                    if (group.ignoreParentGroups)
-                        break;
-                }
-            }
-            return true;
+            return m_Interactable;
         }
 
         public virtual void OnPointerDown(PointerEventData eventData)
@@ -71,7 +57,7 @@ namespace UnityEngine.UI
 
     /// <summary>
     /// An on/off control. Setting isOn fires onValueChanged when the value changes. In a group, turning one
-    /// on turns the others off (each firing its event), and a group without allowSwitchOff keeps one on.
+    /// on turns the others off (each firing its event), and the group keeps one on.
     /// A left click flips isOn.
     /// </summary>
     public class Toggle : Selectable, IPointerClickHandler
@@ -147,9 +133,9 @@ namespace UnityEngine.UI
             m_IsOn = value;
             if (m_Group != null && IsActive())
             {
-                // As in Unity: turning the last one off in a group that can't switch off turns it back on
+                // As in Unity: turning the last one off in a group turns it back on
                 // (and still reports true).
-                if (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff))
+                if (m_IsOn || !m_Group.AnyTogglesOn())
                 {
                     m_IsOn = true;
                     m_Group.NotifyToggleOn(this, sendCallback);
@@ -163,14 +149,7 @@ namespace UnityEngine.UI
     /// <summary>Keeps at most one of its active toggles on.</summary>
     public class ToggleGroup : UIBehaviour
     {
-        [SerializeField] private bool m_AllowSwitchOff;
         private List<Toggle> m_Toggles;
-
-        public bool allowSwitchOff
-        {
-            get { return m_AllowSwitchOff; }
-            set { m_AllowSwitchOff = value; }
-        }
 
         /// <summary>Turns every other active toggle of the group off.</summary>
         public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
