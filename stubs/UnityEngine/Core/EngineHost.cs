@@ -83,7 +83,7 @@ namespace UnityEngine
             Vector3 oldMouse = Input.mousePosition;
             Vector3 at = target.transform.position;
             Input.mousePosition = at;
-            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+            var data = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
             try
             {
                 bool handled = Send<IPointerDownHandler>(target, h => h.OnPointerDown(data));
