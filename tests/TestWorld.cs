@@ -38,8 +38,6 @@ public static class TestWorld
         string data = Path.Combine(Path.GetTempPath(), "brushtime-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(data);
         EngineHost.DataFolder = data;
-        // PlayerPrefs are read again from the new folder, as at start-up.
-        PlayerPrefs.HasKey("");
         EngineHost.ResourcesFolder = Path.Combine(RepoRoot, "src", "Resources");
         return EngineHost.PersistentDataPath;
     }

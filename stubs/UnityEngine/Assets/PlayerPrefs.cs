@@ -60,6 +60,13 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>As at start-up: the keys are read again from the file on next use.</summary>
+        internal static void Reset()
+        {
+            lock (gate)
+                loaded = false;
+        }
+
         private static void Set(string key, object value)
         {
             lock (gate)

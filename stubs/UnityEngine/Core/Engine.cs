@@ -378,6 +378,7 @@ namespace UnityEngine
             buildDepth = 0; frame = 0; time = unscaledTime = 0; targetFrameRate = -1;
             Screen.sleepTimeout = SleepTimeout.SystemSetting;
             Input.Reset();
+            PlayerPrefs.Reset();
         }
     }
 }

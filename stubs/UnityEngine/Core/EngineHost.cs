@@ -32,7 +32,8 @@ namespace UnityEngine
         public static float Time => (float)Engine.time;
 
         /// <summary>Drops every object (scene, DontDestroyOnLoad, prefabs) without running hooks; clears scenes, timers,
-        /// coroutines, queued actions and input; clock and frame count to 0, targetFrameRate to -1. Paths and screen size stay.</summary>
+        /// coroutines, queued actions and input; clock and frame count to 0, targetFrameRate to -1; PlayerPrefs are read again
+        /// on next use. Paths and screen size stay.</summary>
         public static void Reset() => Engine.Reset();
 
         /// <summary>Unloads the current scene (not DontDestroyOnLoad objects), runs build, then Awake+OnEnable of every
