@@ -64,9 +64,8 @@ public class FlurryAgent
     public void logEvent(string eventName, Dictionary<string, string> parameters)
     {
         Events.Add(eventName);
-        Dictionary<string, string> copy = parameters == null ? new Dictionary<string, string>() : new Dictionary<string, string>(parameters);
         List<string> pairs = new List<string>();
-        foreach (KeyValuePair<string, string> p in copy)
+        foreach (KeyValuePair<string, string> p in parameters ?? new Dictionary<string, string>())
             pairs.Add(p.Key + "=" + p.Value);
         Debug.Log("[analytics] event " + eventName + (pairs.Count > 0 ? " {" + string.Join(", ", pairs) + "}" : ""));
     }

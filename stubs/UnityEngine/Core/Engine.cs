@@ -27,7 +27,7 @@ namespace UnityEngine
         static int buildDepth;                                    // > 0 while a scene is built: Awake/OnEnable wait
         static bool atEndOfFrame;
         internal static int frame, targetFrameRate = -1;
-        internal static double time, unscaledTime;
+        internal static double time;
 
         internal static float StepSize => 1f / (targetFrameRate > 0 ? targetFrameRate : 60);
 
@@ -160,7 +160,6 @@ namespace UnityEngine
             RunDestroys();
             ActivateLoadedScene();
             time += Time.deltaTime;
-            unscaledTime += StepSize;
         }
 
         static void RunHook(string name)
@@ -375,7 +374,7 @@ namespace UnityEngine
             objects.Clear(); behaviours.Clear(); coroutines.Clear(); timers.Clear(); destroys.Clear();
             loads.Clear(); loadIndex.Clear(); scenes.Clear();
             while (mainThread.TryDequeue(out _)) { }
-            buildDepth = 0; frame = 0; time = unscaledTime = 0; targetFrameRate = -1;
+            buildDepth = 0; frame = 0; time = 0; targetFrameRate = -1;
             Screen.sleepTimeout = SleepTimeout.SystemSetting;
             Input.Reset();
             PlayerPrefs.Reset();

@@ -62,8 +62,8 @@ namespace UnityEngine
         /// <summary>Steps until that many seconds of clock have passed.</summary>
         public static void RunSeconds(float seconds)
         {
-            double end = Engine.unscaledTime + seconds - 1e-6;
-            while (Engine.unscaledTime < end) Engine.Step();
+            double end = Engine.time + seconds - 1e-6;
+            while (Engine.time < end) Engine.Step();
         }
 
         /// <summary>Thread-safe: the action runs at the start of the next frame.</summary>

@@ -7,16 +7,9 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    /// <summary>A control that can be made non-interactable.</summary>
+    /// <summary>A control that takes pointer presses.</summary>
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
     {
-        [SerializeField] private bool m_Interactable = true;
-
-        public virtual bool IsInteractable()
-        {
-            return m_Interactable;
-        }
-
         public virtual void OnPointerDown(PointerEventData eventData)
         {
         }
@@ -26,7 +19,7 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>Invokes onClick on a left click while active, enabled and interactable.</summary>
+    /// <summary>Invokes onClick on a left click while active and enabled.</summary>
     public class Button : Selectable, IPointerClickHandler
     {
         [Serializable]
@@ -49,7 +42,7 @@ namespace UnityEngine.UI
 
         private void Press()
         {
-            if (!IsActive() || !IsInteractable())
+            if (!IsActive())
                 return;
             m_OnClick.Invoke();
         }
@@ -94,7 +87,7 @@ namespace UnityEngine.UI
         {
             if (eventData.button != PointerEventData.InputButton.Left)
                 return;
-            if (!IsActive() || !IsInteractable())
+            if (!IsActive())
                 return;
             isOn = !isOn;
         }
