@@ -96,8 +96,7 @@ public static class CMSRequests
 
     /// <summary>
     /// Text items always go into the text table whatever the category, but never into the returned
-    /// list. On a non-success status the error is only logged and parsing still goes on, so a
-    /// missing "data" node throws here.
+    /// list. A non-success status is logged and, like an empty reply, calls OnComplete with null.
     /// </summary>
     private static void ParseJSONStringForCategory(string inputString, AssetCategory category, Action<List<BaseJSONObject>> OnComplete)
     { 
@@ -116,6 +115,8 @@ public static class CMSRequests
          {
              string message = (string)jObject["message"];
              Debug.LogErrorFormat("Received {0} message when requesting objects of type {1}", message, "type");
+             OnComplete(null);
+             return;
          }
          // The items sit two levels down, under data.data.
          dataArray = (JArray)jObject["data"]["data"];
@@ -421,6 +422,8 @@ public static class CMSRequests
          {
              string message = (string)jObject["message"];
              Debug.LogErrorFormat("Received {0} message when requesting objects of type {1}", message, "type");
+             OnComplete(null);
+             return;
          }
          dataArray = (JArray)jObject["data"]["data"];
  
@@ -446,6 +449,8 @@ public static class CMSRequests
          {
              string message = (string)jObject["message"];
              Debug.LogErrorFormat("Received {0} message when requesting objects of type {1}", message, "type");
+             OnComplete(null);
+             return;
          }
          dataArray = (JArray)jObject["data"]["data"];
  
@@ -480,7 +485,7 @@ public static class CMSRequests
                      chain.ChainPolicy.RevocationMode = X509RevocationMode.Online;
                      // Allows up to one minute for fetching revocation data.
                      chain.ChainPolicy.UrlRetrievalTimeout = new TimeSpan (0, 1, 0);
-                     chain.ChainPolicy.VerificationFlags = X509VerificationFlags.AllFlags;
+                     chain.ChainPolicy.VerificationFlags = X509VerificationFlags.NoFlag;
                      bool chainIsValid = chain.Build ((X509Certificate2)certificate);
                      if (!chainIsValid) {
                          isOk = false;

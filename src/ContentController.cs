@@ -683,6 +683,7 @@ public class ContentController : MonoBehaviour {
 
 			if(!string.IsNullOrEmpty(www.error))
 			{
+				www.Dispose();
 				ContentDownloadController.Instance.ClearAssetFromDownloadedList(id);
 				OnBackgroundFinished(newBackground);
 				yield break;
@@ -757,6 +758,8 @@ public class ContentController : MonoBehaviour {
 
 		if(async.asset == null)
 		{
+			assetBundle.Unload(false);
+			www.Dispose();
 			ContentDownloadController.Instance.ClearAssetFromDownloadedList(id);
 			OnCharacterFinished(newChar);
 			yield break;

@@ -150,8 +150,11 @@ public class ContentDownloadController : MonoBehaviour
 		// This calls IsLocked for every entry, which throws for ids missing from the cache; id is
 		// locked here, so the set holds at least id when its category matches.
 		var lockedAssets = _cachedJSONObjects.Where(e => e.category == category && IsLocked(e.id));
-		// Aggregate throws on an empty sequence; on ties the later entry wins because the
-		// comparison is strict.
+		// With All, or a category other than id's, the set can be empty: then id is not next.
+		if (!lockedAssets.Any()) {
+			return false;
+		}
+		// On ties the later entry wins because the comparison is strict.
 		var nextOneToUnlock = lockedAssets.Aggregate((i1, i2) => i1.brushesNeeded < i2.brushesNeeded ? i1 : i2);
 		
 		if (id == nextOneToUnlock.id) {
@@ -331,16 +334,16 @@ public class ContentDownloadController : MonoBehaviour
 			// "/42.zip".
 			string filePath = "/" + allMissingAssets[i].fileID + allMissingAssets[i].fileExtension;
 			
-			yield return StartCoroutine(DownloadAsset(allMissingAssets[i].fileSrc, Application.persistentDataPath + filePath, allMissingAssets[i].fileID.ToString()));
+			bool downloaded = false;
+			yield return StartCoroutine(DownloadAsset(allMissingAssets[i].fileSrc, Application.persistentDataPath + filePath, allMissingAssets[i].fileID.ToString(), () => downloaded = true));
 			
 			FireOverallProgress((i+1f) / allMissingAssets.Count);
 			// Zip entries are recorded as their extraction folder "/fileID/", while other files
-			// are recorded by their file path.
-			if (allMissingAssets[i].fileExtension == ".zip") {
-				// The asset is recorded even when the download or unzip failed, because
-				// DownloadAsset reports no outcome back to this routine.
+			// are recorded by their file path. A failed download or unzip is not recorded, so the
+			// asset stays missing and is fetched again.
+			if (downloaded && allMissingAssets[i].fileExtension == ".zip") {
 				UpdateDownloadedAsset(new DownloadabeAsset(allMissingAssets[i].id, "/" + allMissingAssets[i].fileID + "/"));
-			} else {
+			} else if (downloaded) {
 				UpdateDownloadedAsset(new DownloadabeAsset(allMissingAssets[i].id, filePath));
 			}
 		}
@@ -354,12 +357,13 @@ public class ContentDownloadController : MonoBehaviour
 		BaseJSONObject asset = _cachedJSONObjects.First(e => e.id == id);
 		string filePath = "/" + asset.fileID + asset.fileExtension;
 		
-		yield return StartCoroutine(DownloadAsset(asset.fileSrc, Application.persistentDataPath + filePath, asset.fileID.ToString()));
+		bool downloaded = false;
+		yield return StartCoroutine(DownloadAsset(asset.fileSrc, Application.persistentDataPath + filePath, asset.fileID.ToString(), () => downloaded = true));
 
 		FireOverallProgress(1);
-		if (asset.fileExtension == ".zip") {
+		if (downloaded && asset.fileExtension == ".zip") {
 			UpdateDownloadedAsset(new DownloadabeAsset(asset.id, "/" + asset.fileID + "/"));
-		} else {
+		} else if (downloaded) {
 			UpdateDownloadedAsset(new DownloadabeAsset(asset.id, filePath));
 		}
 		
@@ -373,8 +377,8 @@ public class ContentDownloadController : MonoBehaviour
 		Resources.UnloadUnusedAssets();
 	}
 	
-	//download a single file
-	private IEnumerator DownloadAsset(string url, string filePath, string fileID) {
+	//download a single file; onDownloaded runs only when it arrived whole and, for a zip, was unpacked
+	private IEnumerator DownloadAsset(string url, string filePath, string fileID, Action onDownloaded) {
 		Debug.Log("DownloadAsset: " + CMSRequests.contentURL + url + " filePath: " + filePath + " fileID: " + fileID );
 
 		// The target is rejected when it resolves outside persistentDataPath, and the download is
@@ -391,7 +395,7 @@ public class ContentDownloadController : MonoBehaviour
 		bool firstFragment = true;
 		
 		HTTPRequest request = new HTTPRequest(new Uri(CMSRequests.contentURL + url), (req, res) => {
-			if (res == null) {
+			if (res == null || !res.IsSuccess) {
 				error = true;
 				downloadFinished = true;
 				return;
@@ -417,9 +421,11 @@ public class ContentDownloadController : MonoBehaviour
 
 		request.OnProgress += delegate(HTTPRequest rew, long downloaded, long length) {
 			// Progress is capped at 0.99 so that only the explicit FireDownloadProgress(1) reports
-			// completion. An unknown length of 0 makes the division produce infinity or NaN.
-			progress = Mathf.Clamp((float)downloaded / (float)length, 0.0f, 0.99f);
-			FireDownloadProgress(progress);
+			// completion. An unknown length of 0 reports no progress.
+			if (length > 0) {
+				progress = Mathf.Clamp((float)downloaded / (float)length, 0.0f, 0.99f);
+				FireDownloadProgress(progress);
+			}
 		};
 
 		if (CMSRequests.HasCredentials) {
@@ -440,15 +446,17 @@ public class ContentDownloadController : MonoBehaviour
 		//if the file is a .zip file we unzip it into a folder where it is
 		bool isZip = Path.GetExtension(filePath) == ".zip";
 		if (!error && isZip) {
-			yield return StartCoroutine(UnZipFile(filePath, fileID));
+			yield return StartCoroutine(UnZipFile(filePath, fileID, onDownloaded));
+		} else if (!error) {
+			onDownloaded();
 		}
 
 		FireDownloadProgress(1);
 		request.Dispose();
 	}
 	
-	//unzip a .zip file into a folder of the ID
-	private IEnumerator UnZipFile(string pathToZip, string fileID) {
+	//unzip a .zip file into a folder of the ID; onUnzipped runs only when the archive was extracted
+	private IEnumerator UnZipFile(string pathToZip, string fileID, Action onUnzipped) {
 		string extractPath = Application.persistentDataPath + "/" + fileID;
 		if (!IsInsideFolder(extractPath, Application.persistentDataPath)) {
 			Debug.LogError("UnZipFile: folder outside of data folder: " + extractPath);
@@ -482,6 +490,7 @@ public class ContentDownloadController : MonoBehaviour
 				File.Delete(item);
 			}
 		}
+		onUnzipped();
 	}
 	
 	//whether every entry of the zip file would be extracted inside the given folder

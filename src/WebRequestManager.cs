@@ -106,8 +106,9 @@ public class WebRequestManager : MonoBehaviour
 		// A failed connection gives no response; the callback then gets null.
 		m_nextRequest.onCompleteCallback.Invoke(response != null ? response.DataAsText : null);
 
-        // Chains to the next queued request, so exactly one stays in flight.
-        if (m_requestQueue.Count > 0)
+        // Chains to the next queued request, unless a Request made by the callback already started
+        // it, so exactly one stays in flight.
+        if (!m_processingRequest && m_requestQueue.Count > 0)
         {
             ProcessRequests();
         }

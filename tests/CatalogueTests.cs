@@ -52,12 +52,14 @@ public sealed class CmsServer : IDisposable
     }
 }
 
-public class CatalogueTests : IClassFixture<CmsServer>, IDisposable
+public class CatalogueTests : IClassFixture<CmsServer>, IClassFixture<TinyCms>, IDisposable
 {
     readonly string data;
+    readonly TinyCms tiny;
 
-    public CatalogueTests(CmsServer cms)
+    public CatalogueTests(CmsServer cms, TinyCms tiny)
     {
+        this.tiny = tiny;
         // Read by CMSRequests' static initialiser, which TestWorld.Reset runs again.
         Environment.SetEnvironmentVariable("BRUSHTIME_CMS_URL", cms.Url);
         data = TestWorld.Reset();
@@ -130,6 +132,22 @@ public class CatalogueTests : IClassFixture<CmsServer>, IDisposable
         Assert.Equal("/files/char-robot.bundle", robot.fileSrc);
     }
 
+    // A callback that asks for more while another request waits: still one request at a time, each callback once with its own answer.
+    [Fact]
+    public void RequestsMadeInACallbackWaitTheirTurn()
+    {
+        List<string> answers = new List<string>();
+        WebRequestManager.Request(CMSRequests.textURL, text =>
+        {
+            answers.Add("text " + text.Contains("Astro Cat"));
+            WebRequestManager.Request(CMSRequests.baseURL + "/", page => answers.Add("page " + page.Contains("stand-in")));
+        });
+        WebRequestManager.Request(CMSRequests.allURL, all => answers.Add("all " + all.Contains("Astro Cat")));
+        TestWorld.StepUntil(() => answers.Count >= 3, "three answers");
+
+        Assert.Equal(new[] { "text False", "all True", "page True" }, answers);
+    }
+
     // Job 3, from the start: loading finished -> catalogue -> every unlocked missing item; then one item by its button.
     [Fact]
     public void UnlockedItemsDownloadWhenLoadingFinishes()
@@ -165,17 +183,20 @@ public class CatalogueTests : IClassFixture<CmsServer>, IDisposable
         Assert.True(File.Exists(Path.Combine(data, "1202.wav")));
     }
 
-    // Offline (the platform says so) or failing (nothing answers at the listing's address): the saved copy and an alert.
+    // Offline (the platform says so), failing (nothing answers at the listing's address) or refused (an error status):
+    // the saved copy and an alert.
     [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public void WithoutTheCmsTheSavedCatalogueIsUsedWithAnAlert(bool reachable)
+    [InlineData("offline")]
+    [InlineData("closed")]
+    [InlineData("error")]
+    public void WithoutTheCmsTheSavedCatalogueIsUsedWithAnAlert(string cms)
     {
         File.WriteAllText(Path.Combine(data, "JSONCache"), JsonConvert.SerializeObject(new[] { Item(10, AssetCategory.Background, 0), Item(11, AssetCategory.Background, 2) }));
+        bool reachable = cms != "offline";
         EngineHost.InternetReachability = reachable ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
         TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
         closed.Start();
-        CMSRequests.allURL = "http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port + "/api/index.php/page";
+        CMSRequests.allURL = cms == "error" ? tiny.Url + "/error" : "http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port + "/api/index.php/page";
         closed.Stop();
 
         Scenes.Start();
@@ -201,6 +222,7 @@ public class CatalogueTests : IClassFixture<CmsServer>, IDisposable
         Assert.False(Downloads.IsNextUnlock(12, AssetCategory.Background));
         Assert.False(Downloads.IsNextUnlock(10, AssetCategory.Background));
         Assert.True(Downloads.IsNextUnlock(20, AssetCategory.Character));
+        Assert.False(Downloads.IsNextUnlock(11, AssetCategory.All));
         Assert.Equal(11, Downloads.GetInfoForNextAssetToUnlock().id);
         Assert.Equal(11, Downloads.GetInfoForAssetUnlocked(1, 2).id);
         Assert.Null(Downloads.GetInfoForAssetUnlocked(2, 2));
@@ -233,6 +255,23 @@ public class CatalogueTests : IClassFixture<CmsServer>, IDisposable
         Assert.Equal("/1010/", Downloads.GetAsset(10).path);
     }
 
+    // The CMS hasn't the file (404): nothing is recorded, so the item stays missing, in the bulk download and from its button.
+    [Fact]
+    public void FailedDownloadsAreNotRecorded()
+    {
+        SeedCatalogue();
+        bool done = false;
+        Downloads.OnAllDownloadsComplete += () => done = true;
+        Downloads.DownloadMissingAssets();
+        TestWorld.StepUntil(() => done, "OnAllDownloadsComplete");
+        Assert.True(Downloads.IsMissingAsset(10));
+
+        bool fetched = false;
+        Downloads.DownloadMissingAsset(10, () => fetched = true);
+        TestWorld.StepUntil(() => fetched, "the download of item 10");
+        Assert.True(Downloads.IsMissingAsset(10));
+    }
+
     [Fact]
     public void ClearingAnIdListedTwiceKeepsTheOthers()
     {
@@ -256,7 +295,7 @@ public class CatalogueTests : IClassFixture<CmsServer>, IDisposable
         }
 
         IEnumerator unzip = (IEnumerator)typeof(ContentDownloadController).GetMethod("UnZipFile", BindingFlags.NonPublic | BindingFlags.Instance)
-            .Invoke(Downloads, new object[] { zip, "900" });
+            .Invoke(Downloads, new object[] { zip, "900", new Action(() => Assert.Fail("a refused archive counts as unpacked")) });
         while (unzip.MoveNext()) { }
 
         Assert.False(File.Exists(zip));

@@ -5,6 +5,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Net.Security;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -17,7 +19,8 @@ using UnityEngine.UI.Extensions;
 using Xunit;
 using static JobTests;
 
-/// <summary>A tiny CMS on 127.0.0.1: every GET gets one listing, a text (id 9999) and one locked background (id 42).</summary>
+/// <summary>A tiny CMS on 127.0.0.1: every GET gets one listing, a text (id 9999) and one locked background (id 42);
+/// /error gets an error status.</summary>
 public sealed class TinyCms : IDisposable
 {
     public const string Listing = "{\"status\":\"success\",\"data\":{\"data\":[" +
@@ -42,7 +45,7 @@ public sealed class TinyCms : IDisposable
                 while (true)
                 {
                     HttpListenerContext context = listener.GetContext();
-                    byte[] body = Encoding.UTF8.GetBytes(Listing);
+                    byte[] body = Encoding.UTF8.GetBytes(context.Request.Url.AbsolutePath == "/error" ? "{\"status\":\"error\",\"message\":\"No pages\"}" : Listing);
                     context.Response.OutputStream.Write(body, 0, body.Length);
                     context.Response.Close();
                 }
@@ -446,6 +449,15 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
         Assert.False(ContentController.Instance.MyRemoteCertificateValidationCallback(null, null, null, SslPolicyErrors.RemoteCertificateChainErrors));
         Assert.True(CMSRequests.MyRemoteCertificateValidationCallback(null, null, null, SslPolicyErrors.None));
         Assert.False(CMSRequests.MyRemoteCertificateValidationCallback(null, null, null, SslPolicyErrors.RemoteCertificateNameMismatch));
+        // A self-signed certificate: its chain ends in an untrusted root, which the rebuilt chain doesn't accept either.
+        using (RSA key = RSA.Create(2048))
+        using (X509Certificate2 self = new CertificateRequest("CN=127.0.0.1", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1)))
+        using (X509Chain chain = new X509Chain())
+        {
+            Assert.False(chain.Build(self));
+            Assert.False(CMSRequests.MyRemoteCertificateValidationCallback(null, self, chain, SslPolicyErrors.RemoteCertificateChainErrors));
+        }
 
         int made = 0;
         var store = new ThreadSafeStore<int, string>(k => { made++; return "v" + k; });
