@@ -148,12 +148,12 @@ public class BrushNowMenu : BaseMenu {
 	}
 
     protected override void OnBeingDestroyed() {
-		
+		TextManager.OnInitFinished -= TextManager_OnInitFinished;
     }
 
 	private void StartSequenceIfNeededAndReady() {
-		// The track is not awaited here; it is first requested during the countdown and must have
-		// arrived before StartShow reads currentTrack.
+		// The track is not awaited here; it is first requested during the countdown, and
+		// BrushTime_Routine waits for it before StartShow reads currentTrack.
 		if(shouldShow && backgroundLoaded && characterLoaded && danceLoaded) {
 			StartCoroutine(BrushTime_Routine());
 		}
@@ -238,6 +238,9 @@ public class BrushNowMenu : BaseMenu {
 		yield return null;
 		yield return StartCoroutine(TweenInTimerElements());
 		yield return null;
+		while(!trackLoaded) {
+			yield return null;
+		}
 		StartShow();
 	}
 		
@@ -311,13 +314,11 @@ public class BrushNowMenu : BaseMenu {
 	}
 
 	private void StartShow() {
-		// A track with id -1 keeps its own length only when longer than 120 s; otherwise timer and
-		// fudgeTimer keep whatever they held before.
-		if(currentTrack.id == -1) {
-			if(currentTrack.clip.length > 120) {
-				timer = (int)currentTrack.clip.length;
-				fudgeTimer = true;
-			}
+		// A track with id -1 keeps its own length only when longer than 120 s; every other track
+		// runs 120 s.
+		if(currentTrack.id == -1 && currentTrack.clip.length > 120) {
+			timer = (int)currentTrack.clip.length;
+			fudgeTimer = true;
 		}
 		else {
 			timer = 120;
@@ -383,7 +384,10 @@ public class BrushNowMenu : BaseMenu {
 	private void ShowEnded() {
 		backgroundAnim.DisableAnim();
 		currentTrack.FadeOutTrack(audioSourceForSong);
-		Flurry_LogShowEnd();
+		// A skipped show (canSkip cleared) was logged when skip was pressed.
+		if(canSkip) {
+			Flurry_LogShowEnd();
+		}
 		MenuController.Instance.ShowBrushEndScreen();
 	}
 
@@ -535,8 +539,8 @@ public class BrushNowMenu : BaseMenu {
 				"oncomplete", "OnTimerTweenFinished");
 			iTween.ValueTo(gameObject, timerTweenArgs);
 
-			// Cleared so a second press cannot restart the run-out; the end is logged here, and
-			// again by ShowEnded when the run-out completes.
+			// Cleared so a second press cannot restart the run-out; the end is logged here, with the
+			// time shown at the press, and not again by ShowEnded.
 			canSkip = false;
 			Flurry_LogShowEnd();
 		}

@@ -37,13 +37,10 @@ public class BrushNowSlider : MonoBehaviour
 
 	void CalculateTimerOffset()
 	{
-	    Vector3[] corners = new Vector3[4];
-        this.fillTransform.GetWorldCorners(corners);
-        float fillWidthLeftEdge = corners[0].x;
         float textWidth = this.timerText.rect.size.x + this.timerTextLimitFudge;
-        // Limit as a fraction of the fill width. With left edge 0, text width 50 and fill width
-        // 500, the text anchor never drops below 0.1.
-        float perc = (fillWidthLeftEdge + textWidth) / this.fillTransform.rect.size.x;
+        // Limit as a fraction of the fill width, wherever the fill sits. With text width 50 and
+        // fill width 500, the text anchor never drops below 0.1.
+        float perc = textWidth / this.fillTransform.rect.size.x;
         this.timerTextLimit = perc;
 	}
 	

@@ -43,6 +43,8 @@ public class BubbleMovement : MonoBehaviour
 	
 	public void AnimateUpThenHide()
 	{
+		// A slide-in still delayed or running is stopped so only this tween moves the bubble.
+		iTween.Stop(this.gameObject);
 		Hashtable config = iTween.Hash(
 			"from", rect.anchoredPosition, "to", new Vector2(0, 3000), "speed", 800f, "islocal", true, "easetype", iTween.EaseType.easeOutExpo, "oncomplete", "BubbleUpAnimFinished",
 			"oncompletetarget", this.gameObject, "onupdate", "OnBubbleUpTweenUpdate", "onupdatetarget", this.gameObject, "delay", this.startOffset * 0.01f);

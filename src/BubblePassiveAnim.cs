@@ -46,9 +46,9 @@ public class BubblePassiveAnim : MonoBehaviour
             return;
         }
 		mTime += Time.deltaTime;
-		// Oscillates around initScale.x on either axis. Initial scale 1 with amplitude 0.1 ranges
-		// from 0.9 to 1.1.
-		float scl = initScale.x + (scaleAmplitude * Mathf.Sin(scaleSpeed*mTime));
+		// Oscillates around the initial scale of the squished axis. Initial scale 1 with amplitude
+		// 0.1 ranges from 0.9 to 1.1.
+		float scl = (squishHorizontal ? initScale.x : initScale.y) + (scaleAmplitude * Mathf.Sin(scaleSpeed*mTime));
         if (squishHorizontal)
         {
             this.transform.localScale = new Vector3(scl,initScale.y,initScale.z);
@@ -61,10 +61,10 @@ public class BubblePassiveAnim : MonoBehaviour
         
 		bubble.localRotation = Quaternion.Euler(new Vector3(0, 0, Mathf.Sin(mTime)*rotationSpeed));
 		angle = (mTime*movemenSpeed);
-		// The offset is added to the current anchored position each frame, not to
-		// initAnchoredPosition.
-		float xF = rect.anchoredPosition.x + (Mathf.Sin(angle)*movementRadius);
-		float yF = rect.anchoredPosition.y + (Mathf.Cos(angle)*movementRadius);
+		// The offset is added to initAnchoredPosition, so the bubble swings within movementRadius
+		// of its layout position.
+		float xF = initAnchoredPosition.x + (Mathf.Sin(angle)*movementRadius);
+		float yF = initAnchoredPosition.y + (Mathf.Cos(angle)*movementRadius);
         if (squishHorizontal)
         {
             rect.anchoredPosition = new Vector2(xF, rect.anchoredPosition.y);

@@ -261,7 +261,6 @@ public class CustomiseMenu : BaseMenu
         else
         {
             RectTransform myRect = go.transform as RectTransform;
-            RectTransform parentRect = parent as RectTransform;
             // The slide distance is the larger of the item's width and the screen width, so a wide
             // item still starts fully off screen.
             float nextX = Mathf.Max(myRect.rect.width, MenuController.ScreenWidth);
@@ -274,7 +273,7 @@ public class CustomiseMenu : BaseMenu
             }
             if (tweenLeft)
             {
-                myRect.anchoredPosition = new Vector3(parentRect.position.x - nextX, 0);
+                myRect.anchoredPosition = new Vector3(myRect.anchoredPosition.x - nextX, 0);
             }
             else
             {
@@ -400,7 +399,7 @@ public class CustomiseMenu : BaseMenu
             {
                 TweenItemOff(currentCreatedCharacter);
             }
-            else
+            else if (prevCharacter != null)
             {
                 CharacterWalkOff();
             }
@@ -466,7 +465,7 @@ public class CustomiseMenu : BaseMenu
 
                     if (is2D)
                     {
-                        CharacterWalkOn();
+                        TweenItemOn(currentCreatedCharacter, characterPositionHelper);
                     }
                     else
                     {

@@ -11,10 +11,14 @@ public class DeviceSpecificSprite : MonoBehaviour
 
 	void Start ()
 	{
-		// Assigns the Android sprite once, then removes this component; the Image keeps the
-		// sprite.
+		// Assigns the iOS sprite on iOS and the Android sprite elsewhere, once, then removes this
+		// component; the Image keeps the sprite.
 		Image i = GetComponent<Image>();
+#if UNITY_IOS
+		i.sprite = iOSSprite;
+#else
 		i.sprite = androidSprite;
+#endif
 		Destroy(this);
 	}
 }

@@ -25,7 +25,7 @@ public class LoadingScene : MonoBehaviour {
 			currentIndex++;
 			spinner.sprite = spinnerSprites [currentIndex];
 			if (currentIndex == spinnerSprites.Length - 1)
-				currentIndex = 0;
+				currentIndex = -1;
 			print("Inside loading op, progress: " + loadingOp.progress);
 
 			yield return new WaitForSeconds(0.07f);
@@ -37,7 +37,7 @@ public class LoadingScene : MonoBehaviour {
 			currentIndex++;
 			spinner.sprite = spinnerSprites [currentIndex];
 			if (currentIndex == spinnerSprites.Length - 1)
-				currentIndex = 0;
+				currentIndex = -1;
 			fakeTimer++;
 			print("Fake timer: " + fakeTimer);
 			yield return new WaitForSeconds(0.07f);

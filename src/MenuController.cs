@@ -125,6 +125,7 @@ public class MenuController : MonoBehaviour {
 
     void OnDestroy()
     {
+        TextManager.OnInitFinished -= TextManager_OnInitFinished;
         OneSignal.idsAvailableDelegate -= IdsAvailable;
         FlurryAgent flurry = FlurryAgent.Instance; 
         flurry.onEndSession();

@@ -20,8 +20,9 @@ public class SpotifyMenu : BaseMenu
     private ListViewItemData.CategoryType  currentCategory;
     
     /// <summary>
-    /// False makes the next received page replace the list, true appends it. Entering a category
-    /// clears it and every received page sets it, so pages fetched by scrolling are appended.
+    /// False makes the next received page replace the list, true appends it. Entering a category or
+    /// a new search clears it and every received page sets it, so pages fetched by scrolling are
+    /// appended.
     /// </summary>
     private bool        recievingMore   = false;
     /// <summary>
@@ -34,7 +35,7 @@ public class SpotifyMenu : BaseMenu
 
     /// <summary>
     /// Each flag is set false by its reached-end callback and reset to true when its category is
-    /// entered. Scrolling asks for more only while the flag is true.
+    /// entered (search: on each new query). Scrolling asks for more only while the flag is true.
     /// </summary>
     private bool _hasMorePlaylists = true;
     private bool _hasMorePlaylistTracks = true;
@@ -238,6 +239,9 @@ public class SpotifyMenu : BaseMenu
     {
         if(!waitingForResponse)
         {
+            waitingForResponse = true;
+            recievingMore = false;
+            _hasMoreSearchTracks = true;
             MenuController.mediaAccessor.GetResultsForSearch(input);
         }
     }

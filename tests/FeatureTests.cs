@@ -153,7 +153,8 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
         Do("tap SpotifyBackButton", "wait 0.2", "tap Search", "wait 0.2");
         Assert.True(Scenes.SearchField.activeSelf);
         Assert.Equal(0, Rows());
-        Do("type teeth", "wait 0.2");
+        Do("type foam", "wait 0.2", "type teeth", "wait 0.2");
+        Assert.Equal(3, Rows());
         Assert.Contains("Wake Up Teeth - The Bristle Band", OnScreen);
 
         // A picked track becomes a user-added song.
@@ -345,6 +346,9 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
         Vector3 scale = bubble.Find("WobbleTop").localScale;
         Do("wait 0.3");
         Assert.NotEqual(scale, bubble.Find("WobbleTop").localScale);
+        // The drift stays within movementRadius (1) of the layout position.
+        for (int frame = 0; frame < 30; frame++, EngineHost.Step())
+            Assert.InRange(((RectTransform)bubble.Find("WobbleTop")).anchoredPosition.x, -1.001f, 1.001f);
     }
 
     [Fact]
@@ -372,7 +376,8 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
             var go = new GameObject("Slider", typeof(RectTransform));
             fill = (RectTransform)new GameObject("Fill", typeof(RectTransform)).transform;
             fill.sizeDelta = new Vector2(500, 40);
-            fill.position = new Vector3(250, 0, 0);
+            // Left edge at world x 540, as on a screen-space canvas.
+            fill.position = new Vector3(790, 960, 0);
             text = (RectTransform)new GameObject("Text", typeof(RectTransform)).transform;
             text.sizeDelta = new Vector2(50, 40);
             slider = go.AddComponent<BrushNowSlider>();

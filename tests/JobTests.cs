@@ -135,6 +135,29 @@ public class JobTests
     }
 
     [Fact]
+    public void Job4_TwoDCharactersSlideInOnTheCarousel()
+    {
+        Launch(run: false);
+        // The built-in characters as UI (2D) ones, from a copy of the Resources folder.
+        string resources = Path.Combine(EngineHost.DataFolder, "Resources");
+        foreach (string file in Directory.GetFiles(EngineHost.ResourcesFolder, "*", SearchOption.AllDirectories))
+        {
+            string copy = Path.Combine(resources, Path.GetRelativePath(EngineHost.ResourcesFolder, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            if (file.EndsWith(".prefab"))
+                File.WriteAllText(copy, "UnityEngine.RectTransform\nUnityEngine.Animator");
+            else
+                File.Copy(file, copy);
+        }
+        EngineHost.ResourcesFolder = resources;
+        EngineHost.RunSeconds(3);
+        Do("tap CustomiseButton", "wait 1", "tap NextButton", "wait 3");
+        RectTransform character = (RectTransform)Scenes.Customise.characterPositionHelper.GetChild(0);
+        Assert.Equal(Quaternion.identity, character.localRotation);
+        Assert.Equal(Vector2.zero, character.anchoredPosition);
+    }
+
+    [Fact]
     public void Job5_BrushingCountsDownRunsTheClockPausesAndSkips()
     {
         Launch();
@@ -173,6 +196,17 @@ public class JobTests
         Do("wait 3");
         Assert.True(Scenes.EndScreen.isShown);
         Assert.False(brush.isShown);
+    }
+
+    [Fact]
+    public void Job5_ASongSlowerThanTheCountdownIsAwaited()
+    {
+        Launch();
+        // 150 songs from the device: the last one is read a line a frame, past the countdown's end.
+        Do("tap CustomiseButton", "wait 1", "tap SongTab", "wait 1");
+        Do(Enumerable.Repeat("pick 0", 150).ToArray());
+        Do("wait 1", "tap BrushTab", "wait 8");
+        Assert.Equal("/storage/emulated/0/Music/sparkly_smile.mp3", Stubs.AndroidDevice.Played);
     }
 
     [Fact]

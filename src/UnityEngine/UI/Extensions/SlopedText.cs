@@ -38,9 +38,9 @@ namespace UnityEngine.UI.Extensions
             var accJitter = 0f;
             var offset = 0f;
 
-            // Four vertices per glyph quad. With 10 quads and TopSlopeOffset 0.95, each step is
-            // 0.095.
-            var count = verts.Count/4;
+            // Four vertices per glyph quad in the helper (the stream above holds six). With 10 quads
+            // and TopSlopeOffset 0.95, each step is 0.095.
+            var count = vh.currentVertCount/4;
             var v = new UIVertex();
             var v1 = new UIVertex();
             var v3 = new UIVertex();
