@@ -463,9 +463,15 @@ public class CustomiseMenu : BaseMenu
                         currentCreatedCharacter.transform.localPosition = new Vector3(trueX.x + 3, trueX.y, trueX.z);
                     }
 
-                    if (is2D)
+                    // A 2D incoming character slides in like the other UI items; a 3D one walks on,
+                    // at once after a 2D one.
+                    if (currentCreatedCharacter.transform as RectTransform)
                     {
                         TweenItemOn(currentCreatedCharacter, characterPositionHelper);
+                    }
+                    else if (is2D)
+                    {
+                        CharacterWalkOn();
                     }
                     else
                     {

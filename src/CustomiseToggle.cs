@@ -1,3 +1,4 @@
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
@@ -12,6 +13,15 @@ public class CustomiseToggle : Toggle
 	void Awake()
 	{
 		onValueChanged.AddListener(HandleValueChanged);
+	}
+
+	// As with the menu's centre tap, no other tab is picked while a locked or missing item is shown.
+	public override void OnPointerClick(PointerEventData eventData)
+	{
+		if (customiseMenu == null || !customiseMenu.IsViewingLockedAsset())
+		{
+			base.OnPointerClick(eventData);
+		}
 	}
 
 	private void HandleValueChanged(bool isOn)

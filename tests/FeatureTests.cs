@@ -262,6 +262,17 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
     }
 
     [Fact]
+    public void Job4_ALockedItemKeepsItsTab()
+    {
+        Launch(cmsUrl: cms.Url);
+        Do("tap CustomiseButton", "wait 1", "tap BackgroundTab", "wait 1", "tap PrevButton", "wait 1");
+        Assert.Contains("5 brushes to go", OnScreen);
+        Do("tap BrushTab", "wait 1");
+        Assert.False(Scenes.BrushNow.isShown);
+        Assert.Contains("5 brushes to go", OnScreen);
+    }
+
+    [Fact]
     public void Job12_ComponentsRunInTheScene()
     {
         Launch(cmsUrl: cms.Url);
