@@ -24,9 +24,9 @@ public class BrushTimeBackground : BaseBrushTimeObject {
 
     public void SetupBackground(GameObject prefabInstance)
     {
-        Image backImage = (Image)prefabInstance.transform.Find("Background").GetComponent<Image>();
-        Image midImage = (Image)prefabInstance.transform.Find("Midground").GetComponent<Image>();
-        Image foreImage = (Image)prefabInstance.transform.Find("Foreground").GetComponent<Image>();
+        Image backImage = prefabInstance.transform.Find("Background").GetComponent<Image>();
+        Image midImage = prefabInstance.transform.Find("Midground").GetComponent<Image>();
+        Image foreImage = prefabInstance.transform.Find("Foreground").GetComponent<Image>();
 
         backImage.sprite = background;
         midImage.sprite = midGround;

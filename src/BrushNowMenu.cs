@@ -203,7 +203,7 @@ public class BrushNowMenu : BaseMenu {
 	}
 
 	private void HandleOnBackgroundFinished(BrushTimeBackground obj) {
-		createdBG = Instantiate(backgroundPrefab) as GameObject;
+		createdBG = Instantiate(backgroundPrefab);
 		obj.SetupBackground(createdBG);
 		createdBG.transform.SetParent(backgroundPosHelper.transform, false);
 		RectTransform rect = (createdBG.transform as RectTransform);
@@ -484,8 +484,8 @@ public class BrushNowMenu : BaseMenu {
 		string first;
 		string second;
 		if(firstSpaceInd > 0) {
-			first = congratsText.text.Substring(0, congratsText.text.IndexOf(' '));
-			second = congratsText.text.Substring(congratsText.text.IndexOf(' ') + 1);
+			first = congratsText.text.Substring(0, firstSpaceInd);
+			second = congratsText.text.Substring(firstSpaceInd + 1);
 		}
 		else {
 			first = congratsText.text;
@@ -525,7 +525,6 @@ public class BrushNowMenu : BaseMenu {
 	/// </summary>
 	public void SkipButtonPressed() {
 		if(canSkip) {
-			iTween[] components = GetComponents<iTween>();
 			iTween.Stop(gameObject);
 
 			Hashtable sliderTweenArgs = iTween.Hash("from", slider.val, "to", 0f, 

@@ -423,7 +423,6 @@ public class BrushTimeEndScreen : BaseMenu
     /// </summary>
     public void Configure(UnlockedNothingConfig config)
     {
-        Sprite iconSprite = GetIconForAssetType(config.nextUnlockIconType);
         string askre = TextManager.GetTextForID(TextID.end_menu_unlock_almost);
         string nextUnlockName = config.nextUnlockName;
         if (TextManager.LANG_CODE == "hu") //Hungarian exception
@@ -498,7 +497,6 @@ public class BrushTimeEndScreen : BaseMenu
     /// </summary>
     public void Configure(UnlockedAssetConfig config)
     {
-        Sprite iconSprite = GetIconForAssetType(config.iconType);
         string askre = TextManager.GetTextForID(TextID.end_menu_unlock_success);
         string assetName = config.assetName;
         if (TextManager.LANG_CODE == "hu") //Hungarian exception

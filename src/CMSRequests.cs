@@ -205,7 +205,7 @@ public static class CMSRequests
             AssetCategory assetCategory = (AssetCategory)(int)item["type"];
             if(assetCategory == AssetCategory.Text) //handle text first as we will always need it
             {
-                textData.Add((int)item["id"], TextManager.ReplaceASCIICodesWithUTF((string)item["title"][(int)0]["value"]));
+                textData.Add((int)item["id"], TextManager.ReplaceASCIICodesWithUTF((string)item["title"][0]["value"]));
             }
             if (category == AssetCategory.All || assetCategory == category)
             {
@@ -215,7 +215,7 @@ public static class CMSRequests
                 BaseJSONObject jsonObject = new BaseJSONObject();
                 jsonObject.id = (int)item["id"];
                 jsonObject.fileType = (string)item["file"]["type"];
-                jsonObject.title = TextManager.ReplaceASCIICodesWithUTF((string)item["title"][(int)0]["value"]);
+                jsonObject.title = TextManager.ReplaceASCIICodesWithUTF((string)item["title"][0]["value"]);
                 jsonObject.image = (string)item["image"]["src"];
                 if(jsonObject.fileType == "unityBundle")
                 {
@@ -401,7 +401,7 @@ public static class CMSRequests
             AssetCategory assetCategory = (AssetCategory)(int)item["type"];
             if(assetCategory == AssetCategory.Text) //skip if item is not a Text type
             {
-                textObjects.Add((int)item["id"], (string)item["title"][(int)0]["value"]);
+                textObjects.Add((int)item["id"], (string)item["title"][0]["value"]);
             }
         }
         
@@ -433,7 +433,7 @@ public static class CMSRequests
              AssetCategory assetCategory = (AssetCategory)(int)item["type"];
              if(assetCategory == AssetCategory.Text) //skip if item is not a Text type
              {
-                 textObjects.Add((int)item["id"], (string)item["title"][ (int)0]["value"]);             
+                 textObjects.Add((int)item["id"], (string)item["title"][0]["value"]);             
             }
          }
          OnComplete(textObjects);

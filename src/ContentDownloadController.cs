@@ -102,8 +102,7 @@ public class ContentDownloadController : MonoBehaviour
 		
 		// First throws when no cached object has this id, and it throws when the cache is still
 		// null, so call this only after OnJSONCacheComplete.
-		int speed = _cachedJSONObjects.First(e => e.id == id).brushesNeeded;
-		return speed;
+		return _cachedJSONObjects.First(e => e.id == id).brushesNeeded;
 	}
 	
 	public bool IsLocked(int id) {
@@ -137,9 +136,7 @@ public class ContentDownloadController : MonoBehaviour
 	}
 
 	public List<int> GetIDsSortedByBrushCount() {
-		var asdf = _cachedJSONObjects.OrderBy(e => e.brushesNeeded).Select(e => e.id);
-		
-		return asdf.ToList();
+		return _cachedJSONObjects.OrderBy(e => e.brushesNeeded).Select(e => e.id).ToList();
 	}
 	
 	public bool IsNextUnlock(int id,AssetCategory category) {
@@ -169,10 +166,7 @@ public class ContentDownloadController : MonoBehaviour
 			return GetIDsSortedByBrushCount();
 		}
 
-		var asdf = _cachedJSONObjects.Where(e => e.category == category);
-		var asdf2 = asdf.OrderBy(e => e.brushesNeeded).Select(e => e.id);
-
-		return asdf2.ToList();
+		return _cachedJSONObjects.Where(e => e.category == category).OrderBy(e => e.brushesNeeded).Select(e => e.id).ToList();
 	}
 	
 	public List<DownloadabeAsset> GetPathsToAssetsOfType(AssetCategory assetCategory) {
@@ -203,9 +197,7 @@ public class ContentDownloadController : MonoBehaviour
 	
 	public bool IsMissingAsset(int id) {
 		List<DownloadabeAsset> existingAssets = GetDownloadedAssets();
-		bool result = !existingAssets.Any(e => e.id == id);
-
-		return result;
+		return !existingAssets.Any(e => e.id == id);
 	}
 	
 	public void ClearAssetFromDownloadedList(int id) {
@@ -252,9 +244,7 @@ public class ContentDownloadController : MonoBehaviour
 		// Only the first object whose threshold lies in (lastBrushCount, newBrushCount] comes
 		// back, in catalogue order. With 4 to 7, thresholds 5 and 7 both qualify, and only the
 		// first listed is returned.
-		var objects = _cachedJSONObjects.FirstOrDefault(e => e.brushesNeeded <= newBrushCount && e.brushesNeeded > lastBrushCount);
-		
-		return objects;
+		return _cachedJSONObjects.FirstOrDefault(e => e.brushesNeeded <= newBrushCount && e.brushesNeeded > lastBrushCount);
 	}
 	
 	//whether we have any missing shaders or materials that are available for us to download
@@ -423,7 +413,7 @@ public class ContentDownloadController : MonoBehaviour
 			// Progress is capped at 0.99 so that only the explicit FireDownloadProgress(1) reports
 			// completion. An unknown length of 0 reports no progress.
 			if (length > 0) {
-				progress = Mathf.Clamp((float)downloaded / (float)length, 0.0f, 0.99f);
+				progress = Mathf.Clamp((float)downloaded / length, 0.0f, 0.99f);
 				FireDownloadProgress(progress);
 			}
 		};

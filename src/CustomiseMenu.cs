@@ -1075,18 +1075,15 @@ public class CustomiseMenu : BaseMenu
             disableBackgroundTween = false;
         }
 
-        var oldMenuCenter = oldMenuButton;
-        var newMenuCenter = newMenuButton;
         // A higher group index slides items to the right (tweenLeft false) and a lower or equal
         // one slides them left. Every tween started below reads tweenLeft, so it has to be set
         // before either toggle function runs.
-        var trueDir = newMenuButton > oldMenuButton ? false : true;
-        tweenLeft = trueDir;
+        tweenLeft = newMenuButton <= oldMenuButton;
         // The old group is told to leave before the new group is told to enter. Both indices must
         // be keys of groupIndexByTweenFunction (0 to 4), or the dictionary lookup throws. On the
         // first change oldMenuButton is still 0, so the Character group gets the leave call.
-        groupIndexByTweenFunction[oldMenuCenter](false);
-        groupIndexByTweenFunction[newMenuCenter](true);
+        groupIndexByTweenFunction[oldMenuButton](false);
+        groupIndexByTweenFunction[newMenuButton](true);
         oldMenuButton = newMenuButton;
     }
 

@@ -29,14 +29,14 @@ public class IgnoreSwipeButton : Button
 	public override void OnPointerDown (PointerEventData eventData)
 	{
         // Press and release points come from Input.mousePosition, not eventData.
-        this.startPos = (Vector2)Input.mousePosition;
+        this.startPos = Input.mousePosition;
 
 		base.OnPointerDown (eventData);
 	}
 	
 	public override void OnPointerUp (PointerEventData eventData)
 	{
-        this.endPos = (Vector2)Input.mousePosition;
+        this.endPos = Input.mousePosition;
 
 		base.OnPointerUp (eventData);
 	}
