@@ -39,10 +39,10 @@ public class AppSettings
     /// </summary>
     public static AppSettings Load()
     {
-        AppSettings aus = new AppSettings();
-        aus.SaveLastCustomisation = PlayerPrefsExt.GetBool("SaveLastCustomisation", true);
-        aus.AllowPushNotifications = PlayerPrefsExt.GetBool("AllowPush", true);
-        return aus;
+        AppSettings settings = new AppSettings();
+        settings.SaveLastCustomisation = PlayerPrefsExt.GetBool("SaveLastCustomisation", true);
+        settings.AllowPushNotifications = PlayerPrefsExt.GetBool("AllowPush", true);
+        return settings;
     }
 
     /// <summary>

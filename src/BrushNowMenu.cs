@@ -419,12 +419,9 @@ public class BrushNowMenu : BaseMenu {
 		slider.val = newVal;
 	}
 
-	/// <summary>
-	/// Here isPaused is the application pause flag and hides the field of the same name.
-	/// </summary>
-	void OnApplicationPause(bool isPaused) {
+	void OnApplicationPause(bool pauseStatus) {
 		if(isShown && currentTrack != null) {
-			if(isPaused) {
+			if(pauseStatus) {
 				currentTrack.PausePlayback(audioSourceForSong);
 			}
 			else {

@@ -423,32 +423,32 @@ public class BrushTimeEndScreen : BaseMenu
     /// </summary>
     public void Configure(UnlockedNothingConfig config)
     {
-        string askre = TextManager.GetTextForID(TextID.end_menu_unlock_almost);
+        string unlockMessage = TextManager.GetTextForID(TextID.end_menu_unlock_almost);
         string nextUnlockName = config.nextUnlockName;
         if (TextManager.LANG_CODE == "hu") //Hungarian exception
         {
             nextUnlockName = TextManager.HungaryEndScreenExceptionUnlockName(nextUnlockName);
         }
 
-        if (TextManager.LANG_CODE == "it" && askre.Contains("{a}")) //Italian exception
+        if (TextManager.LANG_CODE == "it" && unlockMessage.Contains("{a}")) //Italian exception
         {
-            askre = askre.Replace("{a}", ItalianArticle(config.nextUnlockIconType));
+            unlockMessage = unlockMessage.Replace("{a}", ItalianArticle(config.nextUnlockIconType));
         }
 
-        askre = askre.Replace("{0}", nextUnlockName);
+        unlockMessage = unlockMessage.Replace("{0}", nextUnlockName);
         // When the template has no {1} slot, the type word is appended after a space instead.
         // Hungarian uses its own form of that word.
-        if (askre.Contains("{1}"))
+        if (unlockMessage.Contains("{1}"))
         {
-            askre = askre.Replace("{1}", LocalisedAssetType(config.nextUnlockIconType));
+            unlockMessage = unlockMessage.Replace("{1}", LocalisedAssetType(config.nextUnlockIconType));
         }
         else if (TextManager.LANG_CODE == "hu") //Hungarian exception
         {
-            askre = askre + " " + TextManager.HungaryEndScreenExcepctionIconType(config.nextUnlockIconType);
+            unlockMessage = unlockMessage + " " + TextManager.HungaryEndScreenExcepctionIconType(config.nextUnlockIconType);
         }
         else
         {
-            askre = askre + " " + LocalisedAssetType(config.nextUnlockIconType);
+            unlockMessage = unlockMessage + " " + LocalisedAssetType(config.nextUnlockIconType);
         }
 
         string thanks = TextManager.GetTextForID(TextID.end_menu_unlock_thankyou);
@@ -463,7 +463,7 @@ public class BrushTimeEndScreen : BaseMenu
             thanksSplit.Length > 1 ? thanksSplit[1] : string.Empty,
             thanksSplit[0],
             thanksSplit.Length > 1 ? thanksSplit[1] : string.Empty,
-            askre,
+            unlockMessage,
             TextManager.GetPrefixIfAvailable() + config.brushesLeft,
             config.brushesLeft > 1
                 ? TextManager.GetTextForID(TextID.end_menu_brushes)
@@ -497,30 +497,30 @@ public class BrushTimeEndScreen : BaseMenu
     /// </summary>
     public void Configure(UnlockedAssetConfig config)
     {
-        string askre = TextManager.GetTextForID(TextID.end_menu_unlock_success);
+        string unlockMessage = TextManager.GetTextForID(TextID.end_menu_unlock_success);
         string assetName = config.assetName;
         if (TextManager.LANG_CODE == "hu") //Hungarian exception
         {
             assetName = TextManager.HungaryEndScreenExceptionUnlockName(assetName);
         }
 
-        if (TextManager.LANG_CODE == "it" && askre.Contains("{a}")) //Italian exception
+        if (TextManager.LANG_CODE == "it" && unlockMessage.Contains("{a}")) //Italian exception
         {
-            askre = askre.Replace("{a}", ItalianArticle(config.iconType));
+            unlockMessage = unlockMessage.Replace("{a}", ItalianArticle(config.iconType));
         }
 
-        askre = askre.Replace("{0}", assetName);
-        if (askre.Contains("{1}"))
+        unlockMessage = unlockMessage.Replace("{0}", assetName);
+        if (unlockMessage.Contains("{1}"))
         {
-            askre = askre.Replace("{1}", LocalisedAssetType(config.iconType));
+            unlockMessage = unlockMessage.Replace("{1}", LocalisedAssetType(config.iconType));
         }
         else if (TextManager.LANG_CODE == "hu") //Hungarian exception
         {
-            askre = askre + " " + TextManager.HungaryEndScreenExcepctionIconType(config.iconType);
+            unlockMessage = unlockMessage + " " + TextManager.HungaryEndScreenExcepctionIconType(config.iconType);
         }
         else
         {
-            askre = askre + " " + LocalisedAssetType(config.iconType);
+            unlockMessage = unlockMessage + " " + LocalisedAssetType(config.iconType);
         }
 
         string thanks = TextManager.GetTextForID(TextID.end_menu_unlock_thankyou);
@@ -532,7 +532,7 @@ public class BrushTimeEndScreen : BaseMenu
             thanksSplit.Length > 1 ? thanksSplit[1] : string.Empty,
             thanksSplit[0],
             thanksSplit.Length > 1 ? thanksSplit[1] : string.Empty,
-            askre,
+            unlockMessage,
             string.Empty,
             string.Empty,
             string.Empty,

@@ -49,10 +49,10 @@ public class CaptainFaceController : MonoBehaviour {
     {
         // Opening waits 2 to 3.5 seconds and takes 1 to 2 seconds; closing starts at once. The
         // flag is flipped after the tween is queued, so the hash sees the old state.
-        Hashtable myPopupHash = iTween.Hash("from", jawClosed ? 0f : 1f, "to", jawClosed ? 1f : 0f, "time",  UnityEngine.Random.Range(1f, 2f), "easetype", iTween.EaseType.linear, "oncomplete", "OnJawFinished", "oncompletetarget", gameObject, "onupdate", "OnJawUpdate", "onupdatetarget", gameObject,
+        Hashtable jawHash = iTween.Hash("from", jawClosed ? 0f : 1f, "to", jawClosed ? 1f : 0f, "time",  UnityEngine.Random.Range(1f, 2f), "easetype", iTween.EaseType.linear, "oncomplete", "OnJawFinished", "oncompletetarget", gameObject, "onupdate", "OnJawUpdate", "onupdatetarget", gameObject,
            "delay", jawClosed ? UnityEngine.Random.Range(2f, 3.5f) : 0f);
         
-        iTween.ValueTo(gameObject, myPopupHash);
+        iTween.ValueTo(gameObject, jawHash);
         jawClosed = !jawClosed;
     }
 
@@ -63,10 +63,10 @@ public class CaptainFaceController : MonoBehaviour {
     void OnEyesFinished()
     {
         // A blink lasts 0.15 seconds each way, with a 2 to 3.5 second pause before it starts.
-        Hashtable myPopupHash = iTween.Hash("from", eyesOpen ? 0f : 1f, "to", eyesOpen ? 1f : 0f, "time", 0.15f, "easetype", iTween.EaseType.linear, "oncomplete", "OnEyesFinished", "oncompletetarget", gameObject, "onupdate", "OnEyesUpdate", "onupdatetarget", gameObject,
+        Hashtable eyesHash = iTween.Hash("from", eyesOpen ? 0f : 1f, "to", eyesOpen ? 1f : 0f, "time", 0.15f, "easetype", iTween.EaseType.linear, "oncomplete", "OnEyesFinished", "oncompletetarget", gameObject, "onupdate", "OnEyesUpdate", "onupdatetarget", gameObject,
            "delay", eyesOpen ? UnityEngine.Random.Range(2f, 3.5f) : 0f);
         
-        iTween.ValueTo(gameObject, myPopupHash);
+        iTween.ValueTo(gameObject, eyesHash);
         eyesOpen = !eyesOpen;
     }
 

@@ -525,8 +525,7 @@ public class ContentController : MonoBehaviour {
 		if(ContentDownloadController.Instance.IsMissingAsset(id))
 		{
 			BrushTimeDance invalidRequest = new BrushTimeDance();
-			invalidRequest.id =
-				id;
+			invalidRequest.id = id;
 			invalidRequest.name = ContentDownloadController.Instance.GetNameForID(id);
 			OnDanceFinished(invalidRequest);
 			return;
@@ -799,8 +798,8 @@ public class ContentController : MonoBehaviour {
 
 		if(prepareAudioClip)
 		{
-			string textureFilepath = Application.persistentDataPath + asset.path;
-			WWW www = new WWW("file://" + textureFilepath);
+			string trackFilepath = Application.persistentDataPath + asset.path;
+			WWW www = new WWW("file://" + trackFilepath);
 			while (!www.isDone)
 			{
 				yield return null;
@@ -840,9 +839,9 @@ public class ContentController : MonoBehaviour {
 	{
 		var asset = ContentDownloadController.Instance.GetAsset(id);
 		
-		BrushTimeDance newChar = new BrushTimeDance();
-		newChar.name = ContentDownloadController.Instance.GetNameForID(asset.id);
-		newChar.id = id;
+		BrushTimeDance newDance = new BrushTimeDance();
+		newDance.name = ContentDownloadController.Instance.GetNameForID(asset.id);
+		newDance.id = id;
 		WWW www = new WWW("file://" + Application.persistentDataPath + asset.path);
 		while (!www.isDone)
 		{
@@ -853,7 +852,7 @@ public class ContentController : MonoBehaviour {
 		if(!string.IsNullOrEmpty(www.error))
 		{
 			ContentDownloadController.Instance.ClearAssetFromDownloadedList(id);
-			OnDanceFinished(newChar);
+			OnDanceFinished(newDance);
 			yield break;
 		}
 		AssetBundle assetBundle = www.assetBundle;
@@ -861,7 +860,7 @@ public class ContentController : MonoBehaviour {
 		if(www.assetBundle == null)
 		{
 			ContentDownloadController.Instance.ClearAssetFromDownloadedList(id);
-			OnDanceFinished(newChar);
+			OnDanceFinished(newDance);
 			yield break;
 		}
 		
@@ -876,10 +875,10 @@ public class ContentController : MonoBehaviour {
 			yield return null;
 		}
 		yield return async;
-		newChar.clip = (AnimationClip)async.asset;
+		newDance.clip = (AnimationClip)async.asset;
 		assetBundle.Unload(false);
 		www.Dispose();
-		OnDanceFinished(newChar);
+		OnDanceFinished(newDance);
 	}
 
 	#endregion

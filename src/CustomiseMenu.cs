@@ -41,7 +41,7 @@ public class CustomiseMenu : BaseMenu
 
     GameObject danceLockItem, songLockItem;
     public CustomiseSubMenu currentSubMenu = CustomiseSubMenu.Character;
-    Dictionary<int, Action<bool>> groupIndexByTweenFunction;
+    Dictionary<int, Action<bool>> tweenFunctionByGroupIndex;
 
     public List<CustomiseToggle> customiseToggles;
     int oldMenuButton;
@@ -180,7 +180,7 @@ public class CustomiseMenu : BaseMenu
         panelAnimTime = panelAnimClip.length;
         // Keys are the toggles' groupIndex values; SubMenuToggleChanged and CenterTapped depend on
         // this order.
-        groupIndexByTweenFunction = new Dictionary<int, Action<bool>>
+        tweenFunctionByGroupIndex = new Dictionary<int, Action<bool>>
         {
             { 0, CharacterToggleValueChanged},
             { 1, BackgroundToggleValueChanged},
@@ -225,15 +225,15 @@ public class CustomiseMenu : BaseMenu
         if (!go.activeInHierarchy)
             go.SetActive(true);
         var trueX = parent.position;
-        bool isRectTransform = true;
+        bool is3D = true;
         // The cast is truthy for a RectTransform, so this flag ends up true for 3D transforms and
         // false for UI ones. The 3D branch below keeps world position when reparenting; the UI
         // branch works in anchored coordinates.
         if (go.transform as RectTransform)
-            isRectTransform = false;
-        go.transform.SetParent(parent, isRectTransform);
+            is3D = false;
+        go.transform.SetParent(parent, is3D);
 
-        if (isRectTransform)
+        if (is3D)
         {
             if (instant)
             {
@@ -299,19 +299,19 @@ public class CustomiseMenu : BaseMenu
         }
 
         Vector3 tweenPos = go.transform.localPosition;
-        bool isRect = false;
-        // As in TweenItemOn, isRect ends up true only for non-RectTransform (3D) objects. Those
+        bool is3D = false;
+        // As in TweenItemOn, is3D ends up true only for non-RectTransform (3D) objects. Those
         // move 6 local units; UI objects move by at least the screen width.
         if (go.transform as RectTransform)
         {
-            isRect = false;
+            is3D = false;
         }
         else
         {
-            isRect = true;
+            is3D = true;
         }
 
-        if (isRect)
+        if (is3D)
         {
             tweenPos.x = tweenLeft ? tweenPos.x + 6 : tweenPos.x - 6;
             if (instant)
@@ -976,28 +976,28 @@ public class CustomiseMenu : BaseMenu
         {
             tweenLeft = true;
             shouldAllowInput = false;
-            int prevCharID = 0;
+            int prevID = 0;
             switch (currentSubMenu)
             {
                 case CustomiseSubMenu.Character:
-                    prevCharID = contentController.sortedCharIDs.GetPrev(currentCharacter.id);
-                    contentController.RequestCharacter(prevCharID);
+                    prevID = contentController.sortedCharIDs.GetPrev(currentCharacter.id);
+                    contentController.RequestCharacter(prevID);
                     break;
                 case CustomiseSubMenu.Background:
-                    prevCharID = contentController.sortedBackgroundIDs.GetPrev(currentBG.id);
-                    contentController.RequestBackground(prevCharID);
+                    prevID = contentController.sortedBackgroundIDs.GetPrev(currentBG.id);
+                    contentController.RequestBackground(prevID);
                     break;
                 case CustomiseSubMenu.Dance:
-                    prevCharID = contentController.sortedDanceIDs.GetPrev(currentDance.id);
-                    contentController.RequestDance(prevCharID);
+                    prevID = contentController.sortedDanceIDs.GetPrev(currentDance.id);
+                    contentController.RequestDance(prevID);
                     break;
                 case CustomiseSubMenu.Song:
-                    prevCharID = contentController.sortedTrackIDs.GetPrev(currentTrack.id);
-                    contentController.RequestTrack(prevCharID, false);
+                    prevID = contentController.sortedTrackIDs.GetPrev(currentTrack.id);
+                    contentController.RequestTrack(prevID, false);
                     break;
             }
 
-            Flurry_LogViewedAsset(currentSubMenu, prevCharID);
+            Flurry_LogViewedAsset(currentSubMenu, prevID);
         }
     }
 
@@ -1080,10 +1080,10 @@ public class CustomiseMenu : BaseMenu
         // before either toggle function runs.
         tweenLeft = newMenuButton <= oldMenuButton;
         // The old group is told to leave before the new group is told to enter. Both indices must
-        // be keys of groupIndexByTweenFunction (0 to 4), or the dictionary lookup throws. On the
+        // be keys of tweenFunctionByGroupIndex (0 to 4), or the dictionary lookup throws. On the
         // first change oldMenuButton is still 0, so the Character group gets the leave call.
-        groupIndexByTweenFunction[oldMenuButton](false);
-        groupIndexByTweenFunction[newMenuButton](true);
+        tweenFunctionByGroupIndex[oldMenuButton](false);
+        tweenFunctionByGroupIndex[newMenuButton](true);
         oldMenuButton = newMenuButton;
     }
 
@@ -1093,8 +1093,8 @@ public class CustomiseMenu : BaseMenu
         {
             // The next group index is newMenuButton + 1. On the last group there is no matching
             // toggle, FirstOrDefault returns null, and setting isOn on it throws.
-            var toggleToActivated = customiseToggles.FirstOrDefault(e => e.groupIndex == newMenuButton + 1);
-            toggleToActivated.isOn = true;
+            var toggleToActivate = customiseToggles.FirstOrDefault(e => e.groupIndex == newMenuButton + 1);
+            toggleToActivate.isOn = true;
         }
     }
 

@@ -20,8 +20,6 @@ public class WebRequestManager : MonoBehaviour
     static bool m_processingRequest = false;
     static HTTPRequest m_request;
     static RequestObject m_nextRequest;
-    static Action<string> ss;
-    static Action<string> st;
     public static WebRequestManager Instance
     {
         get
