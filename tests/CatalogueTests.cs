@@ -101,7 +101,7 @@ public class CatalogueTests : IClassFixture<CmsServer>, IClassFixture<TinyCms>, 
 
     string DownloadedList { get { return Path.Combine(data, "DownloadedIDs.txt"); } }
 
-    // Job 2: the listing comes through the request queue; texts replace the built-in ones, items are parsed and saved.
+    // The listing comes through the request queue; texts replace the built-in ones, items are parsed and saved.
     [Fact]
     public void CatalogueIsFetchedParsedAndSaved()
     {
@@ -148,7 +148,7 @@ public class CatalogueTests : IClassFixture<CmsServer>, IClassFixture<TinyCms>, 
         Assert.Equal(new[] { "text False", "all True", "page True" }, answers);
     }
 
-    // Job 3, from the start: loading finished -> catalogue -> every unlocked missing item; then one item by its button.
+    // From the start: loading finished -> catalogue -> every unlocked missing item; then one item by its button.
     [Fact]
     public void UnlockedItemsDownloadWhenLoadingFinishes()
     {
@@ -189,14 +189,14 @@ public class CatalogueTests : IClassFixture<CmsServer>, IClassFixture<TinyCms>, 
     [InlineData("offline")]
     [InlineData("closed")]
     [InlineData("error")]
-    public void WithoutTheCmsTheSavedCatalogueIsUsedWithAnAlert(string cms)
+    public void WithoutTheCmsTheSavedCatalogueIsUsedWithAnAlert(string cmsState)
     {
         File.WriteAllText(Path.Combine(data, "JSONCache"), JsonConvert.SerializeObject(new[] { Item(10, AssetCategory.Background, 0), Item(11, AssetCategory.Background, 2) }));
-        bool reachable = cms != "offline";
+        bool reachable = cmsState != "offline";
         EngineHost.InternetReachability = reachable ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
         TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
         closed.Start();
-        CMSRequests.allURL = cms == "error" ? tiny.Url + "/error" : "http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port + "/api/index.php/page";
+        CMSRequests.allURL = cmsState == "error" ? tiny.Url + "/error" : "http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port + "/api/index.php/page";
         closed.Stop();
 
         Scenes.Start();

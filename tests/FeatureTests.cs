@@ -17,7 +17,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Xunit;
-using static JobTests;
+using static ScreenTests;
 
 /// <summary>A tiny CMS on 127.0.0.1: every GET gets one listing, a text (id 9999) and one locked background (id 42);
 /// /error gets an error status.</summary>
@@ -91,7 +91,7 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
     }
 
     [Fact]
-    public void Job7_ShareAsksTheSumThenSharesTheLink()
+    public void ShareAsksTheSumThenSharesTheLink()
     {
         Launch();
         Do("tap BrushButton", "wait 5", "tap SkipButton", "wait 6", "tap RecommendButton", "wait 0.1");
@@ -111,12 +111,12 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
     {
         Launch();
         Do("tap BrushButton", "wait 5", "tap SkipButton", "wait 6");
-        foreach (string answer in new[] { "wrong", "junk" })
+        foreach (string mistake in new[] { "wrong", "junk" })
         {
             Do("tap RecommendButton", "wait 0.1");
             Assert.Matches(@"what is ([1-9]|10) \+ ([1-9]|10)\?", AndroidDevice.PendingDialog);
             int[] n = Question();
-            Do("answer " + (answer == "wrong" ? (n[0] + n[1] + 1).ToString() : "seven"), "wait 0.5");
+            Do("answer " + (mistake == "wrong" ? (n[0] + n[1] + 1).ToString() : "seven"), "wait 0.5");
             Assert.StartsWith("Wrong answer", AndroidDevice.PendingDialog);
             Do("ok", "wait 0.5");
         }
@@ -126,7 +126,7 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
     }
 
     [Fact]
-    public void Job9_StreamingMenuBrowsesPagesAndAddsATrack()
+    public void StreamingMenuBrowsesPagesAndAddsATrack()
     {
         Launch(cmsUrl: cms.Url);
         AndroidDevice.LoggedInAccountIsPremium = true;
@@ -210,7 +210,7 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
     }
 
     [Fact]
-    public void Job10_DeviceSongIsKeptShownAndPlayed()
+    public void DeviceSongIsKeptShownAndPlayed()
     {
         Launch();
         Do("tap CustomiseButton", "wait 1", "tap SongTab", "wait 1", "tap AddFromDeviceButton");
@@ -262,7 +262,7 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
     }
 
     [Fact]
-    public void Job4_ALockedItemKeepsItsTab()
+    public void ALockedItemKeepsItsTab()
     {
         Launch(cmsUrl: cms.Url);
         Do("tap CustomiseButton", "wait 1", "tap BackgroundTab", "wait 1", "tap PrevButton", "wait 1");
@@ -273,7 +273,7 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
     }
 
     [Fact]
-    public void Job12_ComponentsRunInTheScene()
+    public void ComponentsRunInTheScene()
     {
         Launch(cmsUrl: cms.Url);
         // Sprite sheet, device sprite, grid and separator sizing.
@@ -341,11 +341,11 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
         float angle = character.eulerAngles.y;
         Do("wait 1");
         Assert.Equal(20f, (character.eulerAngles.y - angle + 360f) % 360f, 0);
-        RotateOnTouch spin = body.AddComponent<RotateOnTouch>();
-        Quaternion turned = body.transform.rotation;
+        body.AddComponent<RotateOnTouch>();
+        Quaternion unturned = body.transform.rotation;
         EngineHost.SetTouches(new Touch { phase = TouchPhase.Moved, deltaPosition = new Vector2(100, 0) });
         Do("wait 0.1");
-        Assert.NotEqual(turned, body.transform.rotation);
+        Assert.NotEqual(unturned, body.transform.rotation);
         EngineHost.SetTouches();
 
         // The end screen's bubbles fly in (the catalogue still has a locked item) and wobble.
@@ -439,7 +439,7 @@ public class FeatureTests : IClassFixture<TinyCms>, IDisposable
     }
 
     [Fact]
-    public void Job13_PublicCallsNoScreenUses()
+    public void PublicCallsNoScreenUses()
     {
         Launch(cmsUrl: cms.Url);
         Dictionary<int, string> refs = null, values = null;

@@ -53,8 +53,7 @@ namespace Facebook.Unity
 
         public static void ShareLink(Uri contentURL = null, string contentTitle = "", string contentDescription = "", Uri photoURL = null, FacebookDelegate<IShareResult> callback = null)
         {
-            ShareRequest share = new ShareRequest { ContentURL = contentURL, Title = contentTitle, Description = contentDescription, PhotoURL = photoURL };
-            lastShare = share;
+            lastShare = new ShareRequest { ContentURL = contentURL, Title = contentTitle, Description = contentDescription, PhotoURL = photoURL };
             shareCount++;
             Debug.Log("[facebook] share link: " + contentURL + " | " + contentTitle + " | " + contentDescription + " | " + photoURL);
             EngineHost.RunOnMainThread(() =>

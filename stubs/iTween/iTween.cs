@@ -102,8 +102,7 @@ public class iTween : MonoBehaviour
             return;
         }
         object position = args["position"];
-        int dims;
-        Vector3 to = position is Transform ? ((Transform)position).position : ToVector(position, out dims);
+        Vector3 to = position is Transform ? ((Transform)position).position : ToVector(position, out _);
         // A new move replaces a move still running on the same object.
         StopKind(target, Kind.Move);
         iTween t = Create(target, Kind.Move, args, "move");
@@ -131,8 +130,7 @@ public class iTween : MonoBehaviour
             }
         }
         iTween t = Create(target, Kind.Punch, args, "punch");
-        int dims;
-        t.amount = args.Contains("amount") ? ToVector(args["amount"], out dims) : new Vector3(0, 0, 0);
+        t.amount = args.Contains("amount") ? ToVector(args["amount"], out _) : Vector3.zero;
         t.speed = 0;
     }
 
@@ -370,7 +368,7 @@ public class iTween : MonoBehaviour
             return new Vector3(Convert.ToSingle(o), 0, 0);
         }
         dims = 0;
-        return new Vector3(0, 0, 0);
+        return Vector3.zero;
     }
 
     /// <summary>Eased progress for t in [0, 1] (back easings overshoot).</summary>

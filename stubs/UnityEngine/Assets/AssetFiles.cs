@@ -112,7 +112,7 @@ namespace UnityEngine
             if (bytes == null || bytes.Length < 12) return false;
             if (Encoding.ASCII.GetString(bytes, 0, 4) != "RIFF" || Encoding.ASCII.GetString(bytes, 8, 4) != "WAVE")
                 return false;
-            int blockAlign = 0, byteRate = 0;
+            int byteRate = 0;
             long dataBytes = -1;
             int pos = 12;
             while (pos + 8 <= bytes.Length)
@@ -125,7 +125,6 @@ namespace UnityEngine
                     channels = BitConverter.ToUInt16(bytes, body + 2);
                     frequency = BitConverter.ToInt32(bytes, body + 4);
                     byteRate = BitConverter.ToInt32(bytes, body + 8);
-                    blockAlign = BitConverter.ToUInt16(bytes, body + 12);
                 }
                 else if (id == "data")
                 {
@@ -135,7 +134,6 @@ namespace UnityEngine
                 pos = (int)Math.Min(int.MaxValue, body + size + (size & 1));
             }
             if (frequency <= 0 || byteRate <= 0 || dataBytes < 0) return false;
-            if (blockAlign <= 0) blockAlign = Math.Max(1, byteRate / frequency);
             // length = samples / frequency = data bytes / byte rate
             samples = (int)(dataBytes * frequency / byteRate);
             return true;

@@ -11,7 +11,7 @@ namespace UnityEngine
     /// <summary>Internal state of the engine stand-in; EngineHost is its public face.</summary>
     internal static class Engine
     {
-        const double Eps = 1e-6;
+        internal const double Eps = 1e-6;
 
         internal static readonly List<GameObject> objects = new List<GameObject>();      // creation order
         internal static readonly List<Behaviour> behaviours = new List<Behaviour>();     // creation order
@@ -175,7 +175,7 @@ namespace UnityEngine
             if (routine == null) { Debug.LogError("StartCoroutine: the routine is null"); return null; }
             if (!owner || !owner.gameObject.Running)
             {
-                Debug.LogError("Coroutine couldn't be startCalled because the the game object '" + owner?.name + "' is inactive!");
+                Debug.LogError("Coroutine couldn't be started because the the game object '" + owner?.name + "' is inactive!");
                 return null;
             }
             var c = new Coroutine { owner = owner, routine = routine };

@@ -62,7 +62,7 @@ namespace UnityEngine
         /// <summary>Steps until that many seconds of clock have passed.</summary>
         public static void RunSeconds(float seconds)
         {
-            double end = Engine.time + seconds - 1e-6;
+            double end = Engine.time + seconds - Engine.Eps;
             while (Engine.time < end) Engine.Step();
         }
 
@@ -82,8 +82,7 @@ namespace UnityEngine
             GameObject target = GameObject.Find(objectName);
             if (target == null) return false;
             Vector3 oldMouse = Input.mousePosition;
-            Vector3 at = target.transform.position;
-            Input.mousePosition = at;
+            Input.mousePosition = target.transform.position;
             var data = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
             try
             {

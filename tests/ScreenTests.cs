@@ -9,7 +9,7 @@ using Xunit;
 /// The start, customising, brushing, the end screen, settings and the about screen, run from the start as the example builds it (Scenes) and driven by the
 /// example's own commands, on the virtual clock, with no CMS.
 /// </summary>
-public class JobTests
+public class ScreenTests
 {
     internal static readonly List<string> Printed = new List<string>();
     /// <summary>Exceptions the engine logged (a script that threw) since the launch.</summary>
@@ -18,12 +18,12 @@ public class JobTests
 
     /// <summary>A fresh world (or, given its data folder, the same app started again), launched and past the intro;
     /// offline, or online with the CMS at cmsUrl.</summary>
-    internal static void Launch(string keepData = null, bool run = true, string cmsUrl = null)
+    internal static void Launch(string dataFolder = null, bool run = true, string cmsUrl = null)
     {
         Environment.SetEnvironmentVariable("BRUSHTIME_CMS_URL", cmsUrl);
         TestWorld.Reset();
-        if (keepData != null)
-            EngineHost.DataFolder = keepData;
+        if (dataFolder != null)
+            EngineHost.DataFolder = dataFolder;
         EngineHost.InternetReachability = cmsUrl != null ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
         Stubs.AndroidDevice.DataFile = Path.Combine(TestWorld.RepoRoot, "stubs", "Device", "device.json");
         Stubs.AndroidDevice.Reset();
@@ -60,7 +60,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job1_StartShowsSpinnerThenFrontMenuAndStartsServices()
+    public void StartShowsSpinnerThenFrontMenuAndStartsServices()
     {
         Launch(run: false);
         LoadingScene loading = Scenes.Loading;
@@ -83,7 +83,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job4_CustomiseTabsCarouselsAndSavedChoice()
+    public void CustomiseTabsCarouselsAndSavedChoice()
     {
         Launch();
         CustomiseMenu menu = Scenes.Customise;
@@ -135,7 +135,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job4_TwoDCharactersSlideInOnTheCarousel()
+    public void TwoDCharactersSlideInOnTheCarousel()
     {
         Launch(run: false);
         // The built-in characters as UI (2D) ones, from a copy of the Resources folder.
@@ -158,7 +158,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job5_BrushingCountsDownRunsTheClockPausesAndSkips()
+    public void BrushingCountsDownRunsTheClockPausesAndSkips()
     {
         Launch();
         BrushNowMenu brush = Scenes.BrushNow;
@@ -199,7 +199,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job5_ASongSlowerThanTheCountdownIsAwaited()
+    public void ASongSlowerThanTheCountdownIsAwaited()
     {
         Launch();
         // 150 songs from the device: the last one is read a line a frame, past the countdown's end.
@@ -210,7 +210,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job6_EndScreenCountsUpAndDoneGoesBack()
+    public void EndScreenCountsUpAndDoneGoesBack()
     {
         Launch();
         int before = ContentController.Instance.GetBrushCounter();
@@ -242,7 +242,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job8_SettingsTogglesAreSavedAndKept()
+    public void SettingsTogglesAreSavedAndKept()
     {
         Launch();
         Do("tap SettingsButton", "wait 1");
@@ -264,7 +264,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job11_AboutDebugCounterAndScreenshots()
+    public void AboutDebugCounterAndScreenshots()
     {
         Launch();
         Do("tap AboutButton", "wait 1");
