@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-///  Task: Contains all the saved configuration of the brush
+/// Contains all the saved configuration of the brush
 /// </summary>
 public class BrushConfig
 {

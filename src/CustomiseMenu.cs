@@ -1066,7 +1066,8 @@ public class CustomiseMenu : BaseMenu
         // Going between Background (1) and Song (2) in either direction turns on
         // disableBackgroundTween. The next TweenItemOn or TweenItemOff then snaps or defers
         // instead of sliding, and clears the flag.
-        if ((newMenuButton == 2 && oldMenuButton == 1) || (newMenuButton == 1 && oldMenuButton == 2))
+        if ((newMenuButton == (int)CustomiseSubMenu.Song && oldMenuButton == (int)CustomiseSubMenu.Background) ||
+            (newMenuButton == (int)CustomiseSubMenu.Background && oldMenuButton == (int)CustomiseSubMenu.Song))
         {
             disableBackgroundTween = true;
         }

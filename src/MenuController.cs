@@ -118,7 +118,7 @@ public class MenuController : MonoBehaviour {
         }
     }
 
-    void IdsAvailable(string id, string thing)
+    void IdsAvailable(string id, string pushToken)
     {
         OneSignal.SendTag("Enabled", "True");
     }
