@@ -226,9 +226,8 @@ public class CustomiseMenu : BaseMenu
             go.SetActive(true);
         var trueX = parent.position;
         bool is3D = true;
-        // The cast is truthy for a RectTransform, so this flag ends up true for 3D transforms and
-        // false for UI ones. The 3D branch below keeps world position when reparenting; the UI
-        // branch works in anchored coordinates.
+        // The 3D branch below keeps world position when reparenting; the UI branch works in
+        // anchored coordinates.
         if (go.transform as RectTransform)
             is3D = false;
         go.transform.SetParent(parent, is3D);
@@ -300,8 +299,7 @@ public class CustomiseMenu : BaseMenu
 
         Vector3 tweenPos = go.transform.localPosition;
         bool is3D = false;
-        // As in TweenItemOn, is3D ends up true only for non-RectTransform (3D) objects. Those
-        // move 6 local units; UI objects move by at least the screen width.
+        // 3D objects move 6 local units; UI objects move by at least the screen width.
         if (go.transform as RectTransform)
         {
             is3D = false;
